@@ -1,0 +1,19 @@
+using System;
+
+using PrilaDex.Documents;
+using Lorvomex.Common.Defs;
+using System.Xml.Schema;
+using System.Runtime.Serialization;
+
+namespace PrilaDex.BankTransfer.Service
+{
+  [Serializable]
+  public class StatementDuplicatedException : SCTException
+  {
+    public StatementDuplicatedException(BankStatementDocument statement) : base(string.Format("Wyciąg o numerze '{0}' dla rachunku '{1}' już istnieje ", statement.Header.StatementNumber, statement.Header.AccountNumber))
+    { }
+
+    public StatementDuplicatedException(SerializationInfo information, StreamingContext context) : base(information, context)
+    {}
+  }
+}

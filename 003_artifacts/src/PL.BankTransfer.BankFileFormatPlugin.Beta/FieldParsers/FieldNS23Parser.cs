@@ -1,0 +1,33 @@
+using PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Interfaces;
+using PrilaDex.BankTransfer.Service;
+
+namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
+{
+    public class FieldNS23Parser : ParsableField, IFieldParser<BankStatementDocument>, IFieldParser<BankIntraDayDocument>
+    {
+        public FieldNS23Parser() : base(new string[] { ":NS:23" }) 
+        {
+            IsOptional = true;
+            IgnoreInvalid = true;
+        }
+
+        public virtual void Parse(IBufferedTextReader input, BankStatementDocument statementDocument)
+        {
+            var str = base.Parse(input);
+            Parse(str);
+        }
+
+        public virtual void Parse(IBufferedTextReader input, BankIntraDayDocument statementDocument)
+        {
+            var str = base.Parse(input);
+            Parse(str);
+        }
+
+        public virtual void Parse(string str)
+        {
+            ClientAccountName = str;
+        }
+
+        public string ClientAccountName { get; set; }
+    }
+}
