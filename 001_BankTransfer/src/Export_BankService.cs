@@ -2,8 +2,8 @@ using Newtonsoft.Json;
 using PrilaDex.BankTransfer.BankFileFormatPlugin;
 using PrilaDex.Documents;
 using PrilaDex.DocumentsSystem.DocumentsHierarchy;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Defs.Tracing;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Defs.Tracing;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
@@ -85,7 +85,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
         /// </summary>
         /// <param name="doc">Dokument zawierający dane przelewu.</param>
         /// <returns>Wynik operacji.</returns>
-        public Lorvomex.Common.Defs.IResult PrepareBankTransferReferenceNumber(BankTransferDocument doc)
+        public Symfonia.Common.Defs.IResult PrepareBankTransferReferenceNumber(BankTransferDocument doc)
         {
             return FBankFormatPlugin.PrepareBankTransferReferenceNumber(doc);
         }
@@ -97,7 +97,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
         /// <param name="transfers">Kolekcja przelewów do wygenerowania pliku.</param>
         /// <param name="sendParameters">Parametry (<see cref="ISendTransferToBankParameters"/>) dla banku. Jeżeli w banku nie ma potrzeby ustalania parametrów, należy zwrócić <c>null</c>.</param>
         /// <returns>Wynik operacji.</returns>
-        public Lorvomex.Common.Defs.IResult PrepareToSendBankTransfersToBank(IBankAccount bankAccount, ICollection<BankTransferDocument> transfers, out SendTransfersParameters sendParameters)
+        public Symfonia.Common.Defs.IResult PrepareToSendBankTransfersToBank(IBankAccount bankAccount, ICollection<BankTransferDocument> transfers, out SendTransfersParameters sendParameters)
         {
             sendParameters = null;
 
@@ -237,7 +237,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
         {
             this.BankServiceFormatName = bankServiceFormatName;
             this.BankServiceBankName = bankServiceBankName;
-            this.Id = new Lorvomex.Common.Defs.CIdentifier(id);
+            this.Id = new Symfonia.Common.Defs.CIdentifier(id);
             this.FormatName = formatName;
             this.BankName = bankName;
             this.Version = version;
@@ -382,14 +382,14 @@ namespace PrilaDex.BankTransfer.Service.BankService
                 && s.Role?.Id?.GuidId == DocumentsSystem.DocumentsHierarchy.Dictionaries.SubjectRoles.Elements.Recipient.Guid);
             if (recipientSubject == null)
             {
-                Lorvomex.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: odbiorca nie jest kontrahentem.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
+                Symfonia.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: odbiorca nie jest kontrahentem.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
                 return "PL";
             }
             
             var getCountryCode = RecipientCountryCodeResolver;
             if (getCountryCode == null)
             {
-                Lorvomex.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: brak resolvera kodu kraju.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
+                Symfonia.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: brak resolvera kodu kraju.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
                 return "PL";
             }
 
@@ -402,7 +402,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
                 string countryCode = FBankHelper.NormalizeCountryCode(getCountryCode(transfer));
                 if (countryCode == null)
                 {
-                    Lorvomex.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: nie ustalono poprawnego kodu kraju odbiorcy.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
+                    Symfonia.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: nie ustalono poprawnego kodu kraju odbiorcy.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
                     countryCode = "PL";
                 }
                 return countryCode;
@@ -419,7 +419,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
                 cachedCountryCode = FBankHelper.NormalizeCountryCode(getCountryCode(transfer));
                 if (cachedCountryCode == null)
                 {
-                    Lorvomex.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: nie ustalono poprawnego kodu kraju odbiorcy.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
+                    Symfonia.Common.Defs.Tracing.FTrace.TraceWarning("Dla przelewu " + transfer.ReferenceNumber + " użyto domyślnego kodu kraju PL: nie ustalono poprawnego kodu kraju odbiorcy.", nameof(Export_BankService) + "." + nameof(GetRecipientCountryCode));
                 }
                 cachedCountryCode = cachedCountryCode ?? "PL";
                 countryCodesCache[cacheKey] = cachedCountryCode;

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Lorvomex.Common.Application;
-using Lorvomex.Common.DAL;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Users;
+using Symfonia.Common.Application;
+using Symfonia.Common.DAL;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Users;
 
 
 namespace PrilaDex.BankTransfer.Service

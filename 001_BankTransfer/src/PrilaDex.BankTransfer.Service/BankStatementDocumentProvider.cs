@@ -2,7 +2,7 @@ using System.Text;
 using PrilaDex.Documents;
 using System.Xml;
 using System.IO;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service
 {

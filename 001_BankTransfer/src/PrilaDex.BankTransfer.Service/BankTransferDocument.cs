@@ -2,15 +2,15 @@ using System;
 using System.Linq;
 using PrilaDex.Documents;
 using System.Xml;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 using PrilaDex.DocumentsSystem;
-using Lorvomex.PL.FormatConverter.Engine;
+using FormatConverter.Engine;
 using PrilaDex.DocumentsRepository;
 using PrilaDex.DocumentsRepository.Services;
-using Lorvomex.Common.Subjects.BankingInfos;
-using Lorvomex.Common.StructTree;
-using Lorvomex.Common.Dictionaries;
-using Lorvomex.Common.DAL;
+using Symfonia.Common.Subjects.BankingInfos;
+using Symfonia.Common.StructTree;
+using Symfonia.Common.Dictionaries;
+using Symfonia.Common.DAL;
 using System.Text.RegularExpressions;
 
 namespace PrilaDex.BankTransfer.Service
@@ -195,7 +195,7 @@ namespace PrilaDex.BankTransfer.Service
             set
             {
                 if(!CIdentifier.IsNullOrEmpty(value))
-                    if((value.Kind & IdentifierKind.GuidId) != IdentifierKind.GuidId)
+                    if((value.Kind & EIdentifierKind.GuidId) != EIdentifierKind.GuidId)
                     {
                         System.Guid guidId;
                         CResult.Verify(Struct.FElements.GetElementGuidFromId(value.IntId, out guidId));
@@ -363,7 +363,7 @@ namespace PrilaDex.BankTransfer.Service
                       
             Guid PrincipalSubjectGuid = new Guid(GetXmlString(d, xPathTransfer + PrilaDex.BankTransfer.Service.Resource.XPathPrincipal + PrilaDex.BankTransfer.Service.Resource.XPathSubjectGuid, Guid.Empty.ToString()));
             
-            if (FConfig.ConfigurationProductLine == Lorvomex.Common.Defs.EConfigurationProductLine.SfericSB
+            if (FConfig.ConfigurationProductLine == Symfonia.Common.Defs.EConfigurationProductLine.SfericSB
                 && !PrincipalSubjectGuid.Equals(Guid.Empty))
             {
                 this.AddSubject(new DocumentSubjectCompany(new CIdentifier(PrincipalSubjectGuid), new CIdentifier(PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries.SubjectRoles.Elements.Principal.Guid)));
@@ -395,7 +395,7 @@ namespace PrilaDex.BankTransfer.Service
             this.Recipient.Name = GetXmlString(d, xPathTransfer + PrilaDex.BankTransfer.Service.Resource.XPathRecipient + PrilaDex.BankTransfer.Service.Resource.XPathName, "");
             this.RecipientCode = GetXmlString(d, xPathTransfer + PrilaDex.BankTransfer.Service.Resource.XPathRecipient + PrilaDex.BankTransfer.Service.Resource.XPathCode, string.Empty);
 
-            if (FConfig.ConfigurationProductLine == Lorvomex.Common.Defs.EConfigurationProductLine.SfericSB)
+            if (FConfig.ConfigurationProductLine == Symfonia.Common.Defs.EConfigurationProductLine.SfericSB)
             {
                 string subjectKind = GetXmlString(d, xPathTransfer + PrilaDex.BankTransfer.Service.Resource.XPathRecipient + PrilaDex.BankTransfer.Service.Resource.XPathSubjectKind, PrilaDex.Documents.SubjectKind.Common.ToString());
                 SubjectKind skr = (SubjectKind)Enum.Parse(typeof(SubjectKind), subjectKind, true);

@@ -1,6 +1,6 @@
 using PrilaDex.Common.Business.Module.Adapters;
 using PrilaDex.Common.Interfaces;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 using System;
 using System.Collections.Generic;
 using Unity;

@@ -2,7 +2,7 @@ namespace PrilaDex.BankTransfer.Service.Automation
 {
     using PrilaDex.Automation;
     using PrilaDex.Automation.Service;
-    using Lorvomex.Common.Defs;
+    using Symfonia.Common.Defs;
     using System;
     using System.Collections.Generic;
 

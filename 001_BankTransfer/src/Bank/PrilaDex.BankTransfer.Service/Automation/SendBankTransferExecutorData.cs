@@ -1,5 +1,5 @@
 using PrilaDex.Automation;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 using System.Collections.Generic;
 
 namespace PrilaDex.BankTransfer.Service.Automation

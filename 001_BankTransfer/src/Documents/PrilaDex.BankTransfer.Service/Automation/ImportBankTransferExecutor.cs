@@ -3,8 +3,8 @@ namespace PrilaDex.BankTransfer.Service.Automation
     using PrilaDex.Automation;
     using PrilaDex.Automation.Service;
     using PrilaDex.Documents;
-    using Lorvomex.Common.Defs;
-    using Lorvomex.Common.Subjects.BankingInfos;
+    using Symfonia.Common.Defs;
+    using Symfonia.Common.Subjects.BankingInfos;
     using System;
     using System.Collections.Generic;
     using System.Xml;

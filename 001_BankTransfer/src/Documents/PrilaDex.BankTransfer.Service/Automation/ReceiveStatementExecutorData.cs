@@ -1,7 +1,7 @@
 namespace PrilaDex.BankTransfer.Service.Automation
 {
     using PrilaDex.Automation;
-    using Lorvomex.Common.Defs;
+    using Symfonia.Common.Defs;
 
 
     public class ReceiveStatementExecutorData : IIdentifiable

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service
 {

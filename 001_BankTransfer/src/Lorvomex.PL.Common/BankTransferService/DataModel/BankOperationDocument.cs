@@ -9,9 +9,9 @@ using PrilaDex.Documents;
 using PrilaDex.DocumentsRepository.BO;
 using PrilaDex.DocumentsSystem.Services;
 using PrilaDex.Automation.Service;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Subjects.BankingInfos;
-using Lorvomex.Common.StructTree;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Subjects.BankingInfos;
+using Symfonia.Common.StructTree;
 
 namespace PrilaDex.BankTransfer.Service
 {

@@ -1,7 +1,7 @@
 using PrilaDex.Automation.Service;
 using PrilaDex.BankTransfer.Service.Automation;
 using PrilaDex.Tools;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 using System;
 using System.Collections.Generic;
 

@@ -1,4 +1,4 @@
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service
 {

@@ -1,7 +1,7 @@
 using System.Xml.Schema;
 
 using PrilaDex.Documents;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service
 {

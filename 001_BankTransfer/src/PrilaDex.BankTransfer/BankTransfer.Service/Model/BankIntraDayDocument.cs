@@ -6,10 +6,10 @@ using System.Xml.Serialization;
 using System.Xml.Schema;
 using System.Linq;
 using System.Collections.Generic;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 
 using PrilaDex.Documents;
-using Lorvomex.Common.Dictionaries.Defs;
+using Symfonia.Common.Dictionaries.Defs;
 
 namespace PrilaDex.BankTransfer.Service
 {

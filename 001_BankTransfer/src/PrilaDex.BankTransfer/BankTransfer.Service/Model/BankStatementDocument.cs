@@ -1,7 +1,7 @@
 using System;
 
 using PrilaDex.Documents;
-using Lorvomex.Common.Defs;
+using Symfonia.Common.Defs;
 using System.Xml.Schema;
 using System.Runtime.Serialization;
 

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Subjects;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Subjects;
 using System.Linq;
 
 using PrilaDex.DocumentsSystem.Definitions;

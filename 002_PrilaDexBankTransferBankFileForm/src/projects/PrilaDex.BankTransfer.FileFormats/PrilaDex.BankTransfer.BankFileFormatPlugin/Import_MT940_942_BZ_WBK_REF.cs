@@ -1,6 +1,6 @@
 using System;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Subjects;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Subjects;
 
 using PrilaDex.DocumentsSystem.Definitions;
 using PrilaDex.BankTransfer.Service;

@@ -1,6 +1,6 @@
-using Lorvomex.Authorization.Application.Interfaces;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Defs.Tracing;
+using Symfonia.Authorization.Application.Interfaces;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Defs.Tracing;
 using System;
 using System.Threading.Tasks;
 

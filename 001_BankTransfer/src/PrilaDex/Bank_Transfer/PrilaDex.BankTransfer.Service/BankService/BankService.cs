@@ -1,5 +1,5 @@
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Defs.Tracing;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Defs.Tracing;
 using Lorvomex.PL.Common.eArchive.API.Interfaces;
 using System;
 using System.Configuration;

@@ -1,7 +1,7 @@
-using Lorvomex.Common.DAL;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.StructTree.Struct;
-using Lorvomex.Common.Subjects.BankingInfos;
+using Symfonia.Common.DAL;
+using Symfonia.Common.Defs;
+using Symfonia.Common.StructTree.Struct;
+using Symfonia.Common.Subjects.BankingInfos;
 using System;
 using System.ComponentModel;
 
@@ -24,7 +24,7 @@ namespace PrilaDex.BankTransfer.Service.DocumentSystem
         : base(account)
     {
       if( account.Element != null )
-        Element = new Lorvomex.Common.StructTree.Struct.CElement(account.Element);
+        Element = new Symfonia.Common.StructTree.Struct.CElement(account.Element);
       else
         _PrepareElement();
     }

@@ -1,6 +1,6 @@
 using PrilaDex.BankTransfer.Service.BankService;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.StructTree.Struct;
+using Symfonia.Common.Defs;
+using Symfonia.Common.StructTree.Struct;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

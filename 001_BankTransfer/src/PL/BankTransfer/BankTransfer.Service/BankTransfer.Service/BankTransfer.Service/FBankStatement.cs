@@ -8,10 +8,10 @@ using PrilaDex.Documents;
 using PrilaDex.Documents.Services;
 using PrilaDex.DocumentsSystem;
 using PrilaDex.Tools;
-using Lorvomex.Common.DAL;
-using Lorvomex.Common.Defs;
-using Lorvomex.Common.Users;
-using Lorvomex.Common.Subjects.BankingInfos;
+using Symfonia.Common.DAL;
+using Symfonia.Common.Defs;
+using Symfonia.Common.Users;
+using Symfonia.Common.Subjects.BankingInfos;
 
 namespace PrilaDex.BankTransfer.Service
 {
