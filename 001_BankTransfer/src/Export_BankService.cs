@@ -14,7 +14,8 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Xml;
-using static PrilaDex.Documents.BankTransferDocument;
+using static PrilaDex.BankTransfer.Service.BankTransferDocument;
+using FBankHelper = PrilaDex.BankTransfer.BankHelper;
 
 namespace PrilaDex.BankTransfer.Service.BankService
 {
@@ -302,7 +303,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
             {
                 string sourceJson = GetPainJson(transfers);
                 BankServiceErrorHandling.ExportWithRetries(
-                    exportAction: () => { attempts++; ExportBankServiceOutputToStream(accessToken, sourceJson, stream); },
+                    export: () => { attempts++; ExportBankServiceOutputToStream(accessToken, sourceJson, stream); },
                     delay: delay => Thread.Sleep(delay));
             }
             catch (BankServiceException bse)

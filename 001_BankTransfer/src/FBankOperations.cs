@@ -18,6 +18,7 @@ using PrilaDex.OnDemand;
 
 using Symfonia.Common.Subjects.BankingInfos;
 using Symfonia.Common.Application;
+using FBankHelper = PrilaDex.BankTransfer.BankHelper;
 
 namespace PrilaDex.BankTransfer.Service
 {

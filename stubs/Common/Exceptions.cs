@@ -11,6 +11,7 @@ namespace Symfonia.Common.Defs
         public SCTException() { }
         public SCTException(string message) : base(message) { }
         public SCTException(string message, Exception innerException) : base(message, innerException) { }
+        public SCTException(string format, params object[] args) : base(SCTUtility.FormatString(format, args)) { }
         public SCTException(Exception innerException, string message) : base(message, innerException) { }
         protected SCTException(SerializationInfo info, StreamingContext context) : base(info, context) { }
     }
@@ -41,14 +42,21 @@ namespace Symfonia.Common.Defs
             catch (FormatException) { return format + " " + string.Join(", ", args.Select(a => a?.ToString())); }
         }
 
-        public static void Verify(IResult result) => CResult.Verify(result);
+        public static void Verify(this IResult result) => CResult.Verify(result);
     }
 
     public class CParamValidator
     {
         public string Name { get; }
         public object Value { get; }
+        /// <summary>Values that count as empty besides null (e.g. Guid.Empty, CIdentifier.Empty).</summary>
+        public object[] EmptyValues { get; } = new object[0];
+        /// <summary>Set when the caller already found the value empty.</summary>
+        public bool IsEmpty { get; }
         public CParamValidator(string name, object value) { Name = name; Value = value; }
+        public CParamValidator(string name, object value, bool isEmpty) : this(name, value) { IsEmpty = isEmpty; }
+        public CParamValidator(string name, object value, params object[] emptyValues) : this(name, value) { EmptyValues = emptyValues ?? new object[0]; }
+        public bool Invalid => Value == null || IsEmpty || EmptyValues.Any(e => e != null && Equals(Value, e));
     }
 
     public static class SCTParamsValidator
@@ -58,7 +66,7 @@ namespace Symfonia.Common.Defs
         {
             var result = new CResult(operationDescription);
             foreach (var p in parameters ?? new CParamValidator[0])
-                if (p.Value == null) result.Add(new ArgumentNullException(p.Name, SCTUtility.FormatString("Parametr '{0}' nie może być pusty", p.Name)));
+                if (p.Invalid) result.Add(new ArgumentNullException(p.Name, SCTUtility.FormatString("Parametr '{0}' nie może być pusty", p.Name)));
             return result;
         }
     }
@@ -68,8 +76,8 @@ namespace Symfonia.Common.Defs
 
     public interface IIdentifier
     {
-        Guid GuidId { get; }
-        int IntId { get; }
+        Guid GuidId { get; set; }
+        int IntId { get; set; }
         EIdentifierKind Kind { get; }
     }
 

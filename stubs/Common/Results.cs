@@ -23,7 +23,8 @@ namespace Symfonia.Common.Defs
         IResult CheckAndVerify(IResult subResult);
         Exception[] GetErrors(bool withSubresults = true, params Type[] types);
         Exception[] GetWarnings(bool withSubresults = true);
-        Exception[] GetUsersInfos(bool withSubresults = true);
+        string[] GetUsersInfos(bool withSubresults = true);
+        string[] GetUsersInfos(string separator);
         string ToStringShort();
     }
 
@@ -35,8 +36,27 @@ namespace Symfonia.Common.Defs
         public SCTResultException(IResult result) : base(result.ToStringShort()) { Result = result; }
     }
 
+    /// <summary>Something a result is made of (a result itself is one).</summary>
     [Serializable]
-    public class CResult : IResult
+    public abstract class SCTMessage { }
+
+    /// <summary>The sub-results of a result; also seen as a list of messages.</summary>
+    [Serializable]
+    public class SubresultList : List<IResult>, IList<SCTMessage>
+    {
+        SCTMessage IList<SCTMessage>.this[int index] { get => this[index] as SCTMessage; set => this[index] = (IResult)value; }
+        bool ICollection<SCTMessage>.IsReadOnly => false;
+        int IList<SCTMessage>.IndexOf(SCTMessage item) => IndexOf(item as IResult);
+        void IList<SCTMessage>.Insert(int index, SCTMessage item) => Insert(index, (IResult)item);
+        void ICollection<SCTMessage>.Add(SCTMessage item) => Add((IResult)item);
+        bool ICollection<SCTMessage>.Contains(SCTMessage item) => Contains(item as IResult);
+        void ICollection<SCTMessage>.CopyTo(SCTMessage[] array, int index) { foreach (var r in this) array[index++] = r as SCTMessage; }
+        bool ICollection<SCTMessage>.Remove(SCTMessage item) => Remove(item as IResult);
+        IEnumerator<SCTMessage> IEnumerable<SCTMessage>.GetEnumerator() => Enumerable.Select<IResult, SCTMessage>(this, r => r as SCTMessage).GetEnumerator();
+    }
+
+    [Serializable]
+    public class CResult : SCTMessage, IResult
     {
         private readonly List<Exception> exceptions = new List<Exception>();
         private readonly List<Exception> warnings = new List<Exception>();
@@ -44,11 +64,11 @@ namespace Symfonia.Common.Defs
 
         public CResult() : this(string.Empty) { }
         public CResult(string finishedOperationDescription) { FinishedOperationDescription = finishedOperationDescription ?? string.Empty; }
-        public CResult(IResult subResult) : this(subResult?.FinishedOperationDescription) { if (subResult != null) Check(subResult); }
+        public CResult(IResult subResult) : this(subResult?.FinishedOperationDescription) { if (subResult != null) Subresults.Add(subResult); }
         public CResult(string finishedOperationDescription, Exception ex) : this(finishedOperationDescription) { Add(ex); }
+        public CResult(string finishedOperationDescription, IEnumerable<Exception> exs) : this(finishedOperationDescription) { foreach (var ex in exs ?? new Exception[0]) Add(ex); }
 
         public static CResult New(string finishedOperationDescription) => new CResult(finishedOperationDescription);
-        public static CResult Error(string finishedOperationDescription, Exception ex) => new CResult(finishedOperationDescription, ex);
 
         public static void Verify(IResult result)
         {
@@ -56,13 +76,17 @@ namespace Symfonia.Common.Defs
         }
 
         public string FinishedOperationDescription { get; set; }
-        public List<IResult> Subresults { get; } = new List<IResult>();
+        public SubresultList Subresults { get; } = new SubresultList();
+        List<IResult> IResult.Subresults => Subresults;
+        /// <summary>Named values a result carries besides its messages.</summary>
+        public Dictionary<string, object> Values { get; } = new Dictionary<string, object>();
         public Exception[] Exceptions => exceptions.ToArray();
-        public Exception[] Warnings => warnings.ToArray();
+        public SCTWarning[] Warnings => warnings.OfType<SCTWarning>().ToArray();
+        Exception[] IResult.Warnings => warnings.ToArray();
         public Exception[] UsersInfos => usersInfos.ToArray();
 
-        bool IResult.Error => HasError;
-        public bool HasError => exceptions.Count > 0 || Subresults.Any(s => s.Error);
+        public bool Error => HasError;
+        public bool HasError => exceptions.Count > 0 || Enumerable.Any<IResult>(Subresults, s => s.Error);
         public bool Success => !HasError;
         public EResultStatus State => HasError ? EResultStatus.Error
             : (GetWarnings().Length > 0 || GetUsersInfos().Length > 0 ? EResultStatus.Attention : EResultStatus.Ok);
@@ -81,31 +105,47 @@ namespace Symfonia.Common.Defs
             return this;
         }
 
+        /// <summary>Another result joins this one as a sub-result.</summary>
+        public IResult Add(IResult subResult) => Check(subResult);
+
         public IResult AddAndVerify(Exception ex) { Add(ex); Verify(this); return this; }
+        public IResult AddAndVerify(IResult subResult) => CheckAndVerify(subResult);
+        public IResult Add(string name, object value) { Values[name] = value; return this; }
+        public CResult Append(IResult subResult) => Check(subResult);
         public IResult AddInfo(string info) { usersInfos.Add(new SCTUserInfo(info)); return this; }
         public IResult AddWarning(string warning) { warnings.Add(new SCTWarning(warning)); return this; }
 
         private bool IsKnown(IResult r)
         {
             if (ReferenceEquals(r, this)) return true;
-            return Subresults.Any(s => ReferenceEquals(s, r) || (s is CResult c && c.IsKnown(r)));
+            return Enumerable.Any<IResult>(Subresults, s => ReferenceEquals(s, r) || (s is CResult c && c.IsKnown(r)));
         }
 
-        public IResult Check(IResult subResult)
+        /// <summary>Joins the sub-result and returns it (as a CResult, so callers can test it as a bool).</summary>
+        public CResult Check(IResult subResult)
         {
             if (subResult != null && !ReferenceEquals(subResult, this) && !Subresults.Contains(subResult)) Subresults.Add(subResult);
-            return subResult ?? new CResult();
+            return AsCResult(subResult);
         }
 
-        public IResult CheckAndVerify(IResult subResult)
+        public CResult CheckAndVerify(IResult subResult)
         {
             Check(subResult);
             Verify(subResult);
-            return subResult ?? new CResult();
+            return AsCResult(subResult);
         }
 
+        public CResult CheckAndVerify(IResult subResult, out IResult checkedResult) { checkedResult = subResult; return CheckAndVerify(subResult); }
+
+        IResult IResult.Check(IResult subResult) => Check(subResult);
+        IResult IResult.CheckAndVerify(IResult subResult) => CheckAndVerify(subResult);
+
+        private static CResult AsCResult(IResult r) => r == null ? new CResult() : r as CResult ?? new CResult(r);
+
         public bool RemoveError(Exception ex) => exceptions.Remove(ex) || Subresults.OfType<CResult>().Any(s => s.RemoveError(ex));
+        public void RemoveError(IEnumerable<Exception> exs) { foreach (var ex in exs?.ToArray() ?? new Exception[0]) RemoveError(ex); }
         public bool RemoveWarning(Exception ex) => warnings.Remove(ex) || Subresults.OfType<CResult>().Any(s => s.RemoveWarning(ex));
+        public void RemoveWarning(IEnumerable<Exception> exs) { foreach (var ex in exs?.ToArray() ?? new Exception[0]) RemoveWarning(ex); }
 
         public Exception[] GetErrors(bool withSubresults = true, params Type[] types)
         {
@@ -115,7 +155,7 @@ namespace Symfonia.Common.Defs
             return all.ToArray();
         }
 
-        public T[] GetErrors<T>() where T : Exception => GetErrors(true).OfType<T>().ToArray();
+        public T[] GetErrors<T>(bool withSubresults = true) where T : Exception => GetErrors(withSubresults).OfType<T>().ToArray();
 
         public Exception[] GetWarnings(bool withSubresults = true)
         {
@@ -124,16 +164,24 @@ namespace Symfonia.Common.Defs
             return all.ToArray();
         }
 
-        public Exception[] GetUsersInfos(bool withSubresults = true)
+        public Exception[] GetWarnings(bool withSubresults, params Type[] types)
+            => GetWarnings(withSubresults).Where(e => types == null || types.Length == 0 || types.Any(t => t.IsInstanceOfType(e))).ToArray();
+
+        /// <summary>The users' infos' messages.</summary>
+        public string[] GetUsersInfos(bool withSubresults = true)
         {
-            var all = new List<Exception>(usersInfos);
+            var all = new List<string>(usersInfos.Select(e => e.Message));
             if (withSubresults) foreach (var s in Subresults) all.AddRange(s.GetUsersInfos(true));
             return all.ToArray();
         }
 
+        /// <summary>The users' infos as lines (messages split on the separator).</summary>
+        public string[] GetUsersInfos(string separator)
+            => GetUsersInfos(true).SelectMany(m => m.Split(new[] { separator ?? Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries)).ToArray();
+
         public string ToStringShort()
         {
-            var msgs = GetErrors(true).Concat(GetWarnings(true)).Concat(GetUsersInfos(true)).Select(e => e.Message).Distinct();
+            var msgs = GetErrors(true).Concat(GetWarnings(true)).Select(e => e.Message).Concat(GetUsersInfos(true)).Distinct();
             return string.Join(Environment.NewLine, msgs);
         }
 
@@ -143,10 +191,10 @@ namespace Symfonia.Common.Defs
             sb.Append(FinishedOperationDescription).Append(": ").AppendLine(State.ToString());
             foreach (var e in GetErrors(true)) sb.Append("  błąd: ").AppendLine(e.Message);
             foreach (var e in GetWarnings(true)) sb.Append("  ostrzeżenie: ").AppendLine(e.Message);
-            foreach (var e in GetUsersInfos(true)) sb.Append("  informacja: ").AppendLine(e.Message);
+            foreach (var m in GetUsersInfos(true)) sb.Append("  informacja: ").AppendLine(m);
             return sb.ToString().TrimEnd();
         }
     }
 
-    public delegate void ResultEventHandler<T>(object sender, T args);
+    public delegate IResult ResultEventHandler<T>(object sender, T args);
 }

@@ -9,6 +9,7 @@ using PrilaDex.DocumentsRepository;
 using PrilaDex.DocumentsRepository.Services;
 using Symfonia.Common.Subjects.BankingInfos;
 using Symfonia.Common.StructTree;
+using Struct = Symfonia.Common.StructTree.Struct;
 using Symfonia.Common.Dictionaries;
 using Symfonia.Common.DAL;
 using System.Text.RegularExpressions;

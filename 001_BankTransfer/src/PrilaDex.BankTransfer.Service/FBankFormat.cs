@@ -314,7 +314,7 @@ namespace PrilaDex.BankTransfer.Service
                     BankServiceException ex2 = (ex as AggregateException)?.Flatten().InnerExceptions.OfType<BankServiceException>().FirstOrDefault();
                     if (ex2 == null) ex2 = ex as BankServiceException;
                     Exception exGeneratedError = null;
-                    if (ex2 != null) exGeneratedError = new BankTransferException(ex2, BankServiceErrorHandling.FormatBankServiceError(ex2));
+                    if (ex2 != null) exGeneratedError = new BankTransferException(ex2, BankServiceErrorHandling.FormatBankServiceError(ex2, 1));
                     ResultBankService = new CResult("Błąd pobierania formatów z 'Serwisu Bankowego'", exGeneratedError != null ? exGeneratedError : ex);
                 }
                 return bankServiceFormat;
@@ -322,7 +322,7 @@ namespace PrilaDex.BankTransfer.Service
             public IResult ResultBankService { get; set; }
         }
 
-        public static string PrepareTransferNewFilePath(Symfonia.Common.Subjects.BankingInfos.IBankAccount bankAccount, int exportNumber, string fileExtension)
+        public static string PrepareTransferNewFilePath(IBankAccount bankAccount, int exportNumber, string fileExtension)
         {
             string path = "";
             try
@@ -343,7 +343,7 @@ namespace PrilaDex.BankTransfer.Service
         
         public static IResult PrepareBankTransferReferenceNumber(BankTransferDocument doc)
         {
-            var result = SCTParamsValidator.Validate(Resources.BankTransfer_Model_PrepareReferenceNumber,
+            var result = SCTParamsValidator.Validate(Infrastructure.Resources.BankTransfer_Model_PrepareReferenceNumber,
                                                        new CParamValidator("doc", doc));
             if (!result.Success)
                 return result;

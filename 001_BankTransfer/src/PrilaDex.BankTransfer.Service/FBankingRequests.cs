@@ -30,7 +30,7 @@ namespace PrilaDex.BankTransfer.Service
 
     public class StatementsOrIntradaysReceivedEventArgs : DataTransmissionProgressEventArgs
     {
-        public StatementsOrIntradaysReceivedEventArgs(double percentageProgress, Symfonia.Common.Subjects.BankingInfos.IBankAccount bankAccount, 
+        public StatementsOrIntradaysReceivedEventArgs(double percentageProgress, IBankAccount bankAccount, 
             ICollection<BankStatementDocument> statements, ICollection<BankIntraDayDocument> intradays) : base(percentageProgress)
         {
             BankAccount = bankAccount;
@@ -38,7 +38,7 @@ namespace PrilaDex.BankTransfer.Service
             Intradays = intradays;
         }
 
-        public Symfonia.Common.Subjects.BankingInfos.IBankAccount BankAccount { get; set; }
+        public IBankAccount BankAccount { get; set; }
         public ICollection<BankStatementDocument> Statements { get; set; }
         public ICollection<BankIntraDayDocument> Intradays { get; set; }
     }
@@ -53,14 +53,14 @@ namespace PrilaDex.BankTransfer.Service
 
     public class ReceiveStatementsParameters
     {
-        public ReceiveStatementsParameters(Symfonia.Common.Subjects.BankingInfos.IBankAccount bankAccount, bool modeStatements)
+        public ReceiveStatementsParameters(IBankAccount bankAccount, bool modeStatements)
         {
             BankAccount = bankAccount;
             ModeStatements = modeStatements;
         }
 
-        private Symfonia.Common.Subjects.BankingInfos.IBankAccount bankAccount;
-        public Symfonia.Common.Subjects.BankingInfos.IBankAccount BankAccount
+        private IBankAccount bankAccount;
+        public IBankAccount BankAccount
         {
             get { return bankAccount; }
             set { bankAccount = value; }

@@ -71,7 +71,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
             this.SelectSubFieldsSeparator(readValue);
 
-            while (readValue.IndexOf(":61", 2) < 1 && readValue.IndexOf(":62", 2) < 1)
+            while (readValue.IndexOf(":61", 2) < 1 && readValue.IndexOf(":62", 2) < 1 && this.TextReader.Peek(1).Length > 0)
             {
                 string data = this.TextReader.Peek(35);
                 string dataEnd;

@@ -375,19 +375,19 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             operationDocument.OperationCodeName = xmlOperation.OperationCodeName;
             if (xmlOperation.Sign == "C")
             {
-                operationDocument.OperationSign = BankOperationType.Credit;
+                operationDocument.OperationSign = BankOperationType.C;
             }
             else if (xmlOperation.Sign == "D")
             {
-                operationDocument.OperationSign = BankOperationType.Debit;
+                operationDocument.OperationSign = BankOperationType.D;
             }
             else if (xmlOperation.Sign == "RD")
             {
-                operationDocument.OperationSign = BankOperationType.CreditRevoked;
+                operationDocument.OperationSign = BankOperationType.RD;
             }
             else if (xmlOperation.Sign == "RC")
             {
-                operationDocument.OperationSign = BankOperationType.DebitRevoked;
+                operationDocument.OperationSign = BankOperationType.RC;
             }
             operationDocument.Title = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
 		}
@@ -409,19 +409,19 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 operation.OperationCodeName = xmlOperation.OperationCodeName;
                 if (xmlOperation.Sign == "C")
                 {
-                    operation.OperationSign = BankOperationType.Credit;
+                    operation.OperationSign = BankOperationType.C;
                 }
                 else if (xmlOperation.Sign == "D" || xmlOperation.Sign == "W")
                 {
-                    operation.OperationSign = BankOperationType.Debit;
+                    operation.OperationSign = BankOperationType.D;
                 }
                 else if (xmlOperation.Sign == "RD")
                 {
-                    operation.OperationSign = BankOperationType.CreditRevoked;
+                    operation.OperationSign = BankOperationType.RD;
                 }
                 else if (xmlOperation.Sign == "RC")
                 {
-                    operation.OperationSign = BankOperationType.DebitRevoked;
+                    operation.OperationSign = BankOperationType.RC;
                 }
 				operation.Title = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
 				operation.DayOrder = xmlOperation.DayOrder;

@@ -68,7 +68,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta
 
         private void MapProperties(Dictionary<string, string> subFields, BankOperationDocument doc)
         {
-            bool isOutcome = (doc.OperationSign == BankOperationType.CHO || doc.OperationSign == BankOperationType.ChK);
+            bool isOutcome = (doc.OperationSign == BankOperationType.D || doc.OperationSign == BankOperationType.RC);
 
             var operationAccountNumber = string.Empty;
             var eff = string.Empty;

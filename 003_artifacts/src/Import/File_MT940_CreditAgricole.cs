@@ -9,7 +9,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.CreditAgricole
     /// <summary>
     /// Klasa dekodera dla formatu plików MT940 - Multicash - Credit Agricole wersji 4.5.2.1
     /// </summary>
-    public class Import_MT940_CreditAgricole : Import_MT940_Base
+    public class Import_MT940_CreditAgricole : Import_MT940_Base, IBankStatementFileFormat
     {
         #region Constructor
 

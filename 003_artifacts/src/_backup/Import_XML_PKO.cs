@@ -12,7 +12,7 @@ using System.Xml.Serialization;
 
 namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PKO
 {
-    public class Import_XML_PKO : Import_Delimited_Base
+    public class Import_XML_PKO : Import_Delimited_Base, IBankStatementFileFormat
     {
         protected PkoXml pkoXml;
 
@@ -86,7 +86,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PKO
                 decimal amount = ParseFieldWithErrors(ParseDecimal, pkoXml.Operations.OperationList[index].Amount.Value, "'Kwota' <amount>");
                 operation.Amount = amount;
                 balance += amount;
-                operation.OperationSign = amount >= 0 ? BankOperationType.Incoming : BankOperationType.Outgoing;
+                operation.OperationSign = amount >= 0 ? BankOperationType.C : BankOperationType.D;
 
                 decimal endingBalance = ParseFieldWithErrors(ParseDecimal, pkoXml.Operations.OperationList[index].EndingBalance.Value, "'Saldo operacji' <ending-balance>");
                 if (balance != endingBalance)

@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.Serialization;
-using PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries.Statuses.Elements;
+using static PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries.Statuses.Elements;
 using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service

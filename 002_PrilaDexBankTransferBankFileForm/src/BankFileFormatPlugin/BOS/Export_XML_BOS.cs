@@ -103,7 +103,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
                 info = string.Empty;
             for (int i = 0; i < additionalInfoRowsCount; i++)
             {
-                res.Append(LineSeparator);
+                if (i > 0) res.Append(LineSeparator);
                 if (info.Length > 0 && info.Length >= 35)
                 {
                     res.Append(info.Substring(0, 35));

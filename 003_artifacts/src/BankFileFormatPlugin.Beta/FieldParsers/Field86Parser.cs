@@ -1397,7 +1397,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
               break;
             case "FOR":
             case "DLA":
-              if (doc.OperationSign == BankOperationType.Outflow)
+              if (doc.OperationSign == BankOperationType.D)
               {
                 OperationContractorName = OperationContractorName.AppendIfNotEmpty(" ", value);
               }
@@ -1407,7 +1407,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
               }
               break;
             case "FROM":
-              if (doc.OperationSign == BankOperationType.Inflow)
+              if (doc.OperationSign == BankOperationType.C)
               {
                 OperationContractorName = OperationContractorName.AppendIfNotEmpty("; ", value);
               }
@@ -1417,7 +1417,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
               }
               break;
             case "NAZWA PIER. ZLEC.":
-              if (doc.OperationSign == BankOperationType.Inflow)
+              if (doc.OperationSign == BankOperationType.C)
               {
                 OperationContractorName = OperationContractorName.AppendIfNotEmpty("; NAZWA PIER. ZLEC.: ", value);
               }
@@ -1431,7 +1431,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
               {
                 otherInfo[1] = otherInfo[1].AppendIfNotEmpty("; ", String.Format("{0}: {1}", kvp.Key, value));
               }
-              else if (doc.OperationSign == BankOperationType.Inflow)
+              else if (doc.OperationSign == BankOperationType.C)
               {
                 OperationContractorName = OperationContractorName.AppendIfNotEmpty("; ", value);
               }

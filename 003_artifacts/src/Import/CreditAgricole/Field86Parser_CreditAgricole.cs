@@ -18,12 +18,12 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.CreditAgricole
         /// <summary>
         /// Parsowanie pola :86: 
         /// </summary>
-        public override void Parse(FieldParsers.Interfaces.IBufferedTextReader input, BankOperationDocument doc)
+        public override void Parse(Interfaces.IBufferedTextReader input, BankOperationDocument doc)
         {
             string inputBuffer = this.Parse(input);
 
             // weryfikacja czy nie "zwykły" format który wykrył już bazowy parser
-            if (GuessedFormat == FormatType.Undefined && ApprovedFormat == FormatType.Undefined && regexAgricoleSubfieldsFormat.IsMatch(inputBuffer)) 
+            if (GuessedFormat == FormatType.Unknown && ApprovedFormat == FormatType.Unknown && regexAgricoleSubfieldsFormat.IsMatch(inputBuffer)) 
             {
                 GuessedFormat = FormatType.SpecificSubfieldFormat;
             }

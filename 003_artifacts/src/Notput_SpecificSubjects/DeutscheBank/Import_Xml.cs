@@ -168,13 +168,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
             operationDocument.OperationCodeName = xmlOperation.OperationCodeName;
 
             if (xmlOperation.Sign == "C")
-                operationDocument.OperationSign = BankOperationType.Debit;
+                operationDocument.OperationSign = BankOperationType.C;
             else if (xmlOperation.Sign == "D")
-                operationDocument.OperationSign = BankOperationType.Kredit;
+                operationDocument.OperationSign = BankOperationType.D;
             else if (xmlOperation.Sign == "RD")
-                operationDocument.OperationSign = BankOperationType.Debit_storno;
+                operationDocument.OperationSign = BankOperationType.RD;
             else if (xmlOperation.Sign == "RC")
-                operationDocument.OperationSign = BankOperationType.Kredit_storno;
+                operationDocument.OperationSign = BankOperationType.RC;
 
             string reallyTitle = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
 
@@ -239,13 +239,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 operationDocument.OperationCodeName = xmlOperation.OperationCodeName;
 
                 if (xmlOperation.Sign == "C")
-                    operationDocument.OperationSign = BankOperationType.Debit;
+                    operationDocument.OperationSign = BankOperationType.C;
                 else if (xmlOperation.Sign == "D" || xmlOperation.Sign == "W")
-                    operationDocument.OperationSign = BankOperationType.Kredit;
+                    operationDocument.OperationSign = BankOperationType.D;
                 else if (xmlOperation.Sign == "RD")
-                    operationDocument.OperationSign = BankOperationType.Debit_storno;
+                    operationDocument.OperationSign = BankOperationType.RD;
                 else if (xmlOperation.Sign == "RC")
-                    operationDocument.OperationSign = BankOperationType.Kredit_storno;
+                    operationDocument.OperationSign = BankOperationType.RC;
 
                 operationDocument.Title = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
                 operationDocument.DayOrder = xmlOperation.DayOrder;

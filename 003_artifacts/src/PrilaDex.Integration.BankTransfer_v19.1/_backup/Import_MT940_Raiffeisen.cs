@@ -5,7 +5,7 @@ using System.Text;
 
 namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Raiffeisen
 {
-    public class Import_MT940_Raiffeisen : Import_MT940_Base
+    public class Import_MT940_Raiffeisen : Import_MT940_Base, IBankStatementFileFormat
     {
         private Guid formatGuid = new Guid("{B0780EC8-F491-411F-A52E-06D880301640}");
 

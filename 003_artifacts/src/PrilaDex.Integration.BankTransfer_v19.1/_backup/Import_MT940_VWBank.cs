@@ -4,7 +4,7 @@ using System.Text;
 
 namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.VWBank
 {
-    public class Import_MT940_VWBank : Import_MT940_Base
+    public class Import_MT940_VWBank : Import_MT940_Base, IBankStatementFileFormat
     {
         private Guid formatGuid = new Guid("{E42DDF90-CF0C-4301-887D-9EC800CDA0E3}");
         #region IBankStatementFileFormat

@@ -12,6 +12,7 @@ using PrilaDex.Automation.Service;
 using Symfonia.Common.Defs;
 using Symfonia.Common.Subjects.BankingInfos;
 using Symfonia.Common.StructTree;
+using Struct = Symfonia.Common.StructTree.Struct;
 
 namespace PrilaDex.BankTransfer.Service
 {

@@ -33,6 +33,7 @@ using PrilaDex.DocumentsSystem.Services;
 using PrilaDex.BankTransfer.Service.Automation;
 using PrilaDex.App.Interfaces;
 using PrilaDex.Tools;
+using FBankHelper = PrilaDex.BankTransfer.BankHelper;
 
 namespace PrilaDex.BankTransfer.Service
 {
@@ -1132,7 +1133,7 @@ namespace PrilaDex.BankTransfer.Service
           }
         }
         
-        if (doc.Charges == BankTransferCurrencyDocument.ChargesType.None)
+        if (doc.Charges == TransferCharge.None)
         {
           res.Add(new ObjectValidationException("Rozliczenie opłat nie może być puste.", "Charges"));
         }        

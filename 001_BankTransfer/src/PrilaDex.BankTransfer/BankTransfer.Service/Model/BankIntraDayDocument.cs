@@ -120,7 +120,7 @@ namespace PrilaDex.BankTransfer.Service
     {
       foreach (XmlNode node in nodeToRead.ChildNodes)
       {
-        if (node.Name.Equals("BankOperations"))
+        if (node.Name.Equals("BankOperation"))
         {
           BankOperationDocument operationDocument = new BankOperationDocument();
           operationDocument.ReadNodeWithChilds(node);

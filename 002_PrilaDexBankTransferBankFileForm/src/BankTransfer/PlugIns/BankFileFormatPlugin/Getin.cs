@@ -221,13 +221,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             operationDocument.OperationCodeName = xmlOperation.OperationCodeName;
 
             if (xmlOperation.Sign == "C") //+ Credit
-                operationDocument.OperationSign = BankOperationType.Credit;
+                operationDocument.OperationSign = BankOperationType.C;
             else if (xmlOperation.Sign == "D") //- Debit
-                operationDocument.OperationSign = BankOperationType.Debit;
+                operationDocument.OperationSign = BankOperationType.D;
             else if (xmlOperation.Sign == "RD") //- jakaś Reversed Debit
-                operationDocument.OperationSign = BankOperationType.ReversedDebit;
+                operationDocument.OperationSign = BankOperationType.RD;
             else if (xmlOperation.Sign == "RC") //+ jakiś Reversed Credit
-                operationDocument.OperationSign = BankOperationType.ReversedCredit;
+                operationDocument.OperationSign = BankOperationType.RC;
 
             operationDocument.Title = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
         }
@@ -253,13 +253,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 operationDocument.OperationCodeName = xmlOperation.OperationCodeName;
 
                 if (xmlOperation.Sign == "C") //+ Credit
-                    operationDocument.OperationSign = BankOperationType.Credit;
+                    operationDocument.OperationSign = BankOperationType.C;
                 else if (xmlOperation.Sign == "D" || xmlOperation.Sign == "W") //- Debit
-                    operationDocument.OperationSign = BankOperationType.Debit;
+                    operationDocument.OperationSign = BankOperationType.D;
                 else if (xmlOperation.Sign == "RD") //- jakaś Reversed Debit
-                    operationDocument.OperationSign = BankOperationType.ReversedDebit;
+                    operationDocument.OperationSign = BankOperationType.RD;
                 else if (xmlOperation.Sign == "RC") //+ jakiś Reversed Credit
-                    operationDocument.OperationSign = BankOperationType.ReversedCredit;
+                    operationDocument.OperationSign = BankOperationType.RC;
 
                 operationDocument.Title = xmlOperation.Title1 + xmlOperation.Title2 + xmlOperation.Title3 + xmlOperation.Title4;
                 operationDocument.DayOrder = (xmlOperation.DayOrder == 0 || xmlOperation.DayOrder < iDayOrder) ? iDayOrder : xmlOperation.DayOrder;

@@ -210,7 +210,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 string filePath = string.Empty;
                 TransScope t = null;
                 Stream stream = null;
-                CResult group = null;
+                CResult group = new CResult("Wysyłanie paczki przelewów");
 
                 try
                 {

@@ -801,8 +801,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
 					switch ( signType )
 					{
-						case BankOperationType.Debit:
-						case BankOperationType.BlockingFunds:
+						case BankOperationType.D:
 							start = "-";
 							break;
 

@@ -851,13 +851,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta
         {
             switch (transferCharge)
             {
-                case TransferCharge.Cost_Beneficiary:
-                    return ChargeBearerType1Code.DEBT;
-
-                case TransferCharge.Cost_Principal:
+                case TransferCharge.BEN:
                     return ChargeBearerType1Code.CRED;
 
-                case TransferCharge.Cost_Split:
+                case TransferCharge.OUR:
+                    return ChargeBearerType1Code.DEBT;
+
+                case TransferCharge.SHA:
                     return ChargeBearerType1Code.SHAR;
 
                 default: // Cost_Default - nie ma prowizji w przelewie

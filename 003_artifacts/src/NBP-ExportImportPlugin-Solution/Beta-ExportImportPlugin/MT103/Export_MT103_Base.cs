@@ -306,13 +306,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             string charges = string.Empty;
             switch (document.Charges)
             {
-                case TransferCharge.Sha:
+                case TransferCharge.SHA:
                     charges = ExtensionMethods.SubstringSafe(Field_71ACodingStandard, 6, 3).Trim();
                     break;
-                case TransferCharge.Ben:
+                case TransferCharge.BEN:
                     charges = ExtensionMethods.SubstringSafe(Field_71ACodingStandard, 0, 3).Trim();
                     break;
-                case TransferCharge.Our:
+                case TransferCharge.OUR:
                     charges = ExtensionMethods.SubstringSafe(Field_71ACodingStandard, 3, 3).Trim();
                     break;
             }

@@ -10,7 +10,7 @@ using Symfonia.Common.Subjects.BankingInfos;
 
 namespace BankTransfer.BankFileFormatPlugin.Beta.NBP
 {
-    public class Export_VideoTEL_NBP : Export_PLI_Base
+    public class Export_VideoTEL_NBP : Export_PLI_Base, IBankTransferFileFormat
     {
         public override string FormatName => "NBP VideoTEL - TXT (Beta)";
         public override string BankName => "Narodowy Bank Polski";

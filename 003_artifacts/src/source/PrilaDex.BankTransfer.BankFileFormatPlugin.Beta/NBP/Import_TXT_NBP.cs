@@ -5,13 +5,13 @@ using BankTransfer.BankFileFormatPlugin.Beta.NBP.ExportFormats;
 using PrilaDex.BankTransfer.BankFileFormatPlugin;
 using PrilaDex.BankTransfer.BankFileFormatPlugin.Beta;
 using PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Interfaces;
-using PrilaDex.BankTransfer.BankFileFormatPlugin.Formatters;
+using BankTransfer.BankFileFormatPlugin.Beta.NBP.Formatters;
 using PrilaDex.BankTransfer.Service;
 using Symfonia.Common.Defs;
 
 namespace BankTransfer.BankFileFormatPlugin.Beta.NBP
 {
-    public class Import_TXT_NBP : ReceiveStatementsFileFormatBase, IDisposable
+    public class Import_TXT_NBP : ReceiveStatementsFileFormatBase, IBankStatementFileFormat, IDisposable
     {
         public Import_TXT_NBP()
             : base()

@@ -24,7 +24,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.mBank.Transfers
       record.Add(WriteStringField(document.PrincipalIdentifierType));
       record.Add(WriteStringField(document.PrincipalIdentifier));
       record.Add(WriteStringField(($"/OKR/{document.PeriodType.PeriodValue}")));
-      record.Add(WriteStringField($"/SPF/{document.FormSymbol}"));
+      record.Add(WriteStringField($"/SFP/{document.FormSymbol}"));
       record.Add(WriteStringField(($"/TXT/{ (string.IsNullOrEmpty(document.Description) ? string.Empty : document.Description.Split(40)[0])}")));
 
       return string.Join("|", record);

@@ -57,8 +57,8 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.mBank.Transfers
       }
 
       if (string.IsNullOrWhiteSpace(document.DecisionNumber) &&
-        (document.PaymentType != BankTransferZusDocument.TPaymentType.GuaranteedBenefitsFund &&
-         document.PaymentType != BankTransferZusDocument.TPaymentType.OtherThanZUS))
+        (document.PaymentType != BankTransferZusDocument.TPaymentType.S &&
+         document.PaymentType != BankTransferZusDocument.TPaymentType.M))
       {
         throw new ObjectValidationException("Brak numeru decyzji", nameof(document.DecisionNumber));
       }

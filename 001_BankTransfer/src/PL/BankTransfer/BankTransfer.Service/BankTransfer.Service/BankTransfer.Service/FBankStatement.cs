@@ -12,6 +12,7 @@ using Symfonia.Common.DAL;
 using Symfonia.Common.Defs;
 using Symfonia.Common.Users;
 using Symfonia.Common.Subjects.BankingInfos;
+using FBankHelper = PrilaDex.BankTransfer.BankHelper;
 
 namespace PrilaDex.BankTransfer.Service
 {

@@ -1,4 +1,3 @@
-using PrilaDex.BankTransfer.BankFileFormatPlugin.Export.XML;
 using PrilaDex.BankTransfer.Service;
 using Symfonia.Common.Defs;
 using System;

@@ -331,8 +331,8 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.BZWBK.iBiznes24
 			}
 
 			if (string.IsNullOrWhiteSpace(zusDocument.DecisionNumber)
-				&& zusDocument.PaymentType != BankTransferZusDocument.TPaymentType.SOCIAL
-				&& zusDocument.PaymentType != BankTransferZusDocument.TPaymentType.HEALTH)
+				&& zusDocument.PaymentType != BankTransferZusDocument.TPaymentType.S
+				&& zusDocument.PaymentType != BankTransferZusDocument.TPaymentType.M)
 			{
 				throw new ObjectValidationException("Brak numeru decyzji", "DecisionNumber");
 			}

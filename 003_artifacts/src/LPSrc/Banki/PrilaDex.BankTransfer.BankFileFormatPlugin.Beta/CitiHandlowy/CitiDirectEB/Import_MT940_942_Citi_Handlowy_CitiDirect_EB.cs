@@ -9,7 +9,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.CitiHandlowy.CitiDirec
 	/// <summary>
 	///    Implementacja interfejsu wtyczki na potrzeby odczytu plików wyciągów zgodnych z CitiDirect EB ans MT940/MT942
 	/// </summary>
-	public class Import_MT940_942_Citi_Handlowy_CitiDirect_EB : Import_MT940_Base
+	public class Import_MT940_942_Citi_Handlowy_CitiDirect_EB : Import_MT940_Base, IBankStatementFileFormat
 	{
 		public virtual string FormatName
 		{

@@ -8,7 +8,7 @@ using System.Collections.Generic;
 
 namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PEKAO
 {
-    public class Import_MT940_PEKAO : Import_MT940_Base
+    public class Import_MT940_PEKAO : Import_MT940_Base, IBankStatementFileFormat
     {
         public virtual string FormatName { get { return "PEKAO - MT940, MT942 - PekaoREADY"; } }
 

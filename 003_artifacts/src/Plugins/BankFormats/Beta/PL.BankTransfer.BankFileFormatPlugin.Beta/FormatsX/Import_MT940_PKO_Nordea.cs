@@ -5,7 +5,7 @@ using System.Text;
 
 namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PKO
 {
-    public class Import_MT940_PKO_Nordea : Import_MT940_Base
+    public class Import_MT940_PKO_Nordea : Import_MT940_Base, IBankStatementFileFormat
     {
         public virtual string FormatName { get { return "PKO - MT940 Nordea (Beta)"; } }
 

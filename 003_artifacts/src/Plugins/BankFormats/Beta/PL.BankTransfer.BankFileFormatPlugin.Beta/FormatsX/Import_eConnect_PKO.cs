@@ -91,7 +91,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PKO
                 operation.AccountingDate = ParseFieldWithErrors(ParseDate, GetField(FieldOrderEnum.AccountingDate), "'Data operacji'");
                 operation.Amount = ParseFieldWithErrors(ParseDecimal, GetField(FieldOrderEnum.Amount), "'Kwota'");
                 operationsSum += operation.Amount;
-                operation.OperationSign = (operation.Amount >= 0m) ? BankOperationType.Debit : BankOperationType.Credit;
+                operation.OperationSign = (operation.Amount >= 0m) ? BankOperationType.C : BankOperationType.D;
                 var clientAccount = RemoveQuotationSimple(GetField(FieldOrderEnum.ClientAccount));
                 if (ContainsIllegalChars(clientAccount, IllegalAccountCharsPattern))
                     res.Add(new BankTransferWarning("Pole 'Numer rachunku' : '{0}' w wierszu {1} zawierało nieprawidłowe znaki.", clientAccount, DocumentReadedRowCount));

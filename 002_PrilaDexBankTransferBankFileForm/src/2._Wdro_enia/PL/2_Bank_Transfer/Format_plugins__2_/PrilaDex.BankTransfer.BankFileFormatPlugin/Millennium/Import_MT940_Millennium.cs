@@ -157,7 +157,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Millennium
                 }
                 else
                 {
-                    bankOperation.ContractorAccount = contractorCountryCode;
+                    bankOperation.ContractorAccount = contractorAccountNo;
                 }
             }
             // NRB account

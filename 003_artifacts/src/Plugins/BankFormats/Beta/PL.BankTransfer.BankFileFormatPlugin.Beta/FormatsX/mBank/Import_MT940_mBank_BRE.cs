@@ -8,5 +8,6 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.mBank
         public override string FormatName { get { return "mBank (BRE) - MT940"; } }
         public override string BankName { get { return "mBank SA (BRE)"; } }
         public override string[] BankSystemComplements { get { return new[] { " (Beta)", " PAIN (Beta)" }; } }
+        public override IIdentifier Id { set { } get { return new CIdentifier(new System.Guid("{03424BAB-2BBB-4C86-B678-70ADDFC9A634}")); } }
     }
 }

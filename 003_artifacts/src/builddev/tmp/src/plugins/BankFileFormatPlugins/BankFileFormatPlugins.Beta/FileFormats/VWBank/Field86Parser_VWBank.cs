@@ -16,7 +16,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.VWBank
         public override void Parse(Interfaces.IBufferedTextReader input, BankOperationDocument doc)
         {
             var polenie = Parse(input).Split('\n');
-            doc.ContractorAccount = OperationContractorAccount = polenie[0].ParseAccountNumber(15, 31, "Numer rachunku kontrachenta");
+            doc.ContractorAccount = OperationContractorAccount = ParseAccountNumber(polenie[0], 15, 31, "Numer rachunku kontrachenta");
             if (polenie.Length > 1)
                 doc.Title = OperationTitle = polenie[polenie.Length - 1].RemoveInvalidXmlChars();
             Parse_Title(OperationTitle, doc);

@@ -1,0 +1,95 @@
+// Character reader of the statement imports: looks ahead any number of characters before reading them.
+using System;
+using System.IO;
+using System.Text;
+
+namespace PrilaDex.BankTransfer.BankFileFormatPlugin
+{
+    public class BufferedTextReader : IDisposable
+    {
+        private StreamReader reader;
+        private readonly StringBuilder buffer = new StringBuilder();
+        private bool endOfStream;
+
+        public BufferedTextReader(Stream stream, Encoding encoding)
+        {
+            reader = new StreamReader(stream, encoding, true, 1024, true);
+        }
+
+        /// <summary>
+        /// When set, new line characters at the beginning of the buffer are skipped.
+        /// </summary>
+        public bool RemoveNewLineAtBufferBegin { get; set; }
+
+        /// <summary>
+        /// False once the end of the stream has been reached; the characters already looked at may still be read.
+        /// </summary>
+        public bool CanRead
+        {
+            get { return !endOfStream; }
+        }
+
+        /// <summary>
+        /// Returns the next count characters without reading them (fewer at the end of the stream).
+        /// </summary>
+        public string Peek(int count)
+        {
+            if (count <= 0)
+                return string.Empty;
+
+            FillBuffer(count);
+            return buffer.ToString(0, Math.Min(count, buffer.Length));
+        }
+
+        /// <summary>
+        /// Reads the next count characters (fewer at the end of the stream).
+        /// </summary>
+        public string Read(int count)
+        {
+            if (count <= 0)
+                return string.Empty;
+
+            FillBuffer(count);
+            int length = Math.Min(count, buffer.Length);
+            string result = buffer.ToString(0, length);
+            buffer.Remove(0, length);
+            FillBuffer(0);
+            return result;
+        }
+
+        private void FillBuffer(int count)
+        {
+            while (true)
+            {
+                if (RemoveNewLineAtBufferBegin)
+                {
+                    int newLineLength = 0;
+                    while (newLineLength < buffer.Length && (buffer[newLineLength] == '\r' || buffer[newLineLength] == '\n'))
+                        newLineLength++;
+                    buffer.Remove(0, newLineLength);
+                }
+
+                if (endOfStream || buffer.Length >= count)
+                    return;
+
+                char[] chunk = new char[count - buffer.Length];
+                int read = reader.Read(chunk, 0, chunk.Length);
+                if (read == 0)
+                {
+                    endOfStream = true;
+                    return;
+                }
+                buffer.Append(chunk, 0, read);
+            }
+        }
+
+        public void Dispose()
+        {
+            if (reader != null)
+            {
+                reader.Dispose();
+                reader = null;
+            }
+        }
+    }
+}

@@ -1,0 +1,20 @@
+// Stand-in for the ERP host: namespaces the module imports but takes nothing from (a namespace needs one type to exist).
+namespace Symfonia.Authorization.Application { internal static class NamespaceMarker { } }
+namespace Symfonia.Authorization.Application.Service { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.AccessControl { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Applications { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Clasifications { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Definitions { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Defs.CommunicationInterfaces { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Dictionaries { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Dictionaries.Defs { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Subjects.CommonEntities { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.Utils.XML { internal static class NamespaceMarker { } }
+namespace Symfonia.Common.digitalSignature { internal static class NamespaceMarker { } }
+namespace Symfonia.Framework { internal static class NamespaceMarker { } }
+namespace PrilaDex.Automation.Defs.PDFSigning { internal static class NamespaceMarker { } }
+namespace PrilaDex.Automation.Defs.Plugins { internal static class NamespaceMarker { } }
+namespace PrilaDex.Common.Business.Modules.AccesToBankingData { internal static class NamespaceMarker { } }
+namespace PrilaDex.Common.Controllers { internal static class NamespaceMarker { } }
+namespace PrilaDex.DictionariesAccess { internal static class NamespaceMarker { } }
+namespace Lorvomex.PL.Common.Features { internal static class NamespaceMarker { } }
