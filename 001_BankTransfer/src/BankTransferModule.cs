@@ -1,4 +1,7 @@
+using System;
 using PrilaDex.BankTransfer.Service.Automation;
+using PrilaDex.Documents;
+using PrilaDex.Documents.Services;
 using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service
@@ -21,12 +24,38 @@ namespace PrilaDex.BankTransfer.Service
         public static IResult Install(IModuleInstallParams installParams)
         {
             var result = new CResult("Instalacja modułu przelewów bankowych");
+            if (result.Check(InstallDocumentsTypes()).Error) return result;
             if (result.Check(FBankTransferPermissions.Install(installParams)).Error) return result;
             if (result.Check(FBankFormatPlugin.Initialize()).Error) return result;
             if (result.Check(FBankSystem.Install()).Error) return result;
             if (result.Check(FBankAccounts.Install()).Error) return result;
             if (result.Check(FBankTransfer.Install()).Error) return result;
             result.Check(FBankOperations.Install(installParams));
+            return result;
+        }
+
+        /// <summary>
+        /// Rejestracja typów dokumentów modułu (BankDocumentsHierarchy) z ich dostawcami dokumentów.
+        /// </summary>
+        private static IResult InstallDocumentsTypes()
+        {
+            var result = new CResult("Instalacja typów dokumentów przelewów bankowych");
+            var types = new[]
+            {
+                Tuple.Create(BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferPlain.Guid, BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferPlain.Name),
+                Tuple.Create(BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferUS.Guid, BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferUS.Name),
+                Tuple.Create(BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferZUS.Guid, BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferZUS.Name),
+                Tuple.Create(BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferCurrency.Guid, BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferCurrency.Name),
+                Tuple.Create(BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferSepa.Guid, BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferSepa.Name),
+            };
+            foreach (var type in types)
+            {
+                result.Check(FDocumentsTypes.SaveDocumentsType(new DocumentsType(type.Item1, type.Item2, new BankTransferDocumentProvider(type.Item1))));
+            }
+            result.Check(FDocumentsTypes.SaveDocumentsType(new DocumentsType(BankDocumentsHierarchy.Types.Bank.Statement.Guid,
+                BankDocumentsHierarchy.Types.Bank.Statement.Name, new BankStatementDocumentProvider())));
+            result.Check(FDocumentsTypes.SaveDocumentsType(new DocumentsType(BankDocumentsHierarchy.Types.Bank.Operation.Guid,
+                BankDocumentsHierarchy.Types.Bank.Operation.Name, new DocumentProvider<BankOperationDocument>())));
             return result;
         }
 
