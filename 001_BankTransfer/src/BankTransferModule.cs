@@ -19,6 +19,7 @@ namespace PrilaDex.BankTransfer.Service
             FBankTransferPermissions.StaticConstruct();
             FBankOperations.StaticConstruct();
             FBankStatement.StaticConstruct();
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(FBankAccounts).TypeHandle);
         }
 
         public static IResult Install(IModuleInstallParams installParams)

@@ -19,7 +19,7 @@ using FBankHelper = PrilaDex.BankTransfer.BankHelper;
 
 namespace PrilaDex.BankTransfer.Service.BankService
 {
-    public class Export_BankService : IBankTransferFileFormat
+    public class Export_BankService : IBankTransferFileFormat, IBankSystemPart, ISupportedBankTransferTypesInfo
     {
         #region Public Properties
 

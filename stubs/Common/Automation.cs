@@ -86,7 +86,8 @@ namespace PrilaDex.Automation.Service
             }
             try
             {
-                executor.Run(data);
+                // on a worker thread, as the ERP's task service runs tasks (never on the caller's UI thread); the caller waits
+                System.Threading.Tasks.Task.Run(() => executor.Run(data)).GetAwaiter().GetResult();
                 if (!string.IsNullOrEmpty(executor.EndInfo)) result.AddInfo(executor.EndInfo);
             }
             catch (Exception ex)

@@ -317,6 +317,10 @@ namespace Symfonia.Common.Subjects.BankingInfos
         public static IResult SaveAccount(IAccount account)
         {
             var result = new CResult("FCompanyBankAccounts.SaveAccount");
+            if (string.IsNullOrWhiteSpace(account.AccountName)) result.Add(new BankingInfosException("Nazwa rachunku bankowego nie może być pusta"));
+            result.Check(FBankingInfos.ValidateAccountBase(account.AccountNo));
+            if (result.Error) return result;
+            account.AccountNo = FBankingInfos.UndecorateAccountNo(account.AccountNo);
             var element = account.Element ?? (account.Element = new CElement());
             if (element.ElementKind == null || element.ElementKind.GuidId == Guid.Empty) element.ElementKind = new CIdentifier(DictGuid);
             if (result.Check(FElements.SaveElement(element)).Success && account.Id == null) account.Id = new CIdentifier(element.Id);

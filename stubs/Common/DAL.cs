@@ -103,7 +103,8 @@ namespace Symfonia.Common.DAL
                     return value is IEnumerable e && !(value is string) && e.Cast<object>().Any(v => ValuesEqual(stored, v));
                 case SSOperationType.Like:
                     if (isNull || value == null) return false;
-                    var pattern = "^" + Regex.Escape(value.ToString()).Replace("%", ".*").Replace("_", ".") + "$";
+                    // The repository's Like finds the value anywhere in the stored text (callers pass account numbers without the PL prefix).
+                    var pattern = "^.*" + Regex.Escape(value.ToString()).Replace("%", ".*").Replace("_", ".") + ".*$";
                     return Regex.IsMatch(stored.ToString(), pattern, RegexOptions.IgnoreCase | RegexOptions.Singleline);
                 case SSOperationType.NotEqual:
                     return !ValuesEqual(stored, value);

@@ -51,10 +51,10 @@ namespace Symfonia.Common.Defs
         public object Value { get; }
         /// <summary>Values that count as empty besides null (e.g. Guid.Empty, CIdentifier.Empty).</summary>
         public object[] EmptyValues { get; } = new object[0];
-        /// <summary>Set when the caller already found the value empty.</summary>
+        /// <summary>Set when the caller's condition on the value does not hold (e.g. !String.IsNullOrEmpty(accountNo)).</summary>
         public bool IsEmpty { get; }
         public CParamValidator(string name, object value) { Name = name; Value = value; }
-        public CParamValidator(string name, object value, bool isEmpty) : this(name, value) { IsEmpty = isEmpty; }
+        public CParamValidator(string name, object value, bool isValid) : this(name, value) { IsEmpty = !isValid; }
         public CParamValidator(string name, object value, params object[] emptyValues) : this(name, value) { EmptyValues = emptyValues ?? new object[0]; }
         public bool Invalid => Value == null || IsEmpty || EmptyValues.Any(e => e != null && Equals(Value, e));
     }

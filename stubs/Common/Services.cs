@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Linq;
 using System.Threading.Tasks;
 using Symfonia.Common.Defs;
 using Unity;
@@ -56,9 +57,11 @@ namespace PrilaDex.Common.Business.Module.Adapters
         void TrackLimitedQuantityPageView(string name, int quantity, IDictionary<string, string> properties, IDictionary<string, double> metrics);
     }
 
-    /// <summary>Keeps what is tracked; the limited service keeps at most the given quantity per name.</summary>
+    /// <summary>Keeps what is tracked; the limited service keeps at most the given quantity of its events of one name and properties.</summary>
     public partial class TelemetryService : ITelemetryService, ITelemetryLimitedService
     {
+        private readonly Dictionary<string, int> limitedCounts = new Dictionary<string, int>();
+
         public List<KeyValuePair<string, IDictionary<string, string>>> Tracked { get; } = new List<KeyValuePair<string, IDictionary<string, string>>>();
 
         public void TrackPageView(string name, IDictionary<string, string> properties, IDictionary<string, double> metrics)
@@ -69,7 +72,13 @@ namespace PrilaDex.Common.Business.Module.Adapters
         public void TrackLimitedQuantityPageView(string name, int quantity, IDictionary<string, string> properties, IDictionary<string, double> metrics)
         {
             lock (Tracked)
-                if (Tracked.FindAll(t => t.Key == name).Count < quantity) Tracked.Add(new KeyValuePair<string, IDictionary<string, string>>(name, properties));
+            {
+                var key = name + "|" + string.Join("|", (properties ?? new Dictionary<string, string>()).Select(p => p.Key + "=" + p.Value));
+                limitedCounts.TryGetValue(key, out var count);
+                if (count >= quantity) return;
+                limitedCounts[key] = count + 1;
+                Tracked.Add(new KeyValuePair<string, IDictionary<string, string>>(name, properties));
+            }
         }
     }
 

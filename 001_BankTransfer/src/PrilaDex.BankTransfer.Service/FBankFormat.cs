@@ -351,7 +351,7 @@ namespace PrilaDex.BankTransfer.Service
             try
             {
                 if(string.IsNullOrEmpty( doc.ReferenceNumber))
-                    doc.ReferenceNumber = string.Format("SYMF{0:D10}", doc.Id.IntId);
+                    doc.ReferenceNumber = string.Format("SAGE{0:D10}", doc.Id.IntId);
             }
             catch (Exception ex)
             {

@@ -1572,7 +1572,8 @@ namespace PrilaDex.BankTransfer.Service
           dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferPlain.Guid &&
           dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferUS.Guid &&
           dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferZUS.Guid &&
-          dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferCurrency.Guid)
+          dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferCurrency.Guid &&
+          dbDoc.TypeId.GuidId != BankDocumentsHierarchy.Types.Bank.BankTransfer.BankTransferSepa.Guid)
         return false;
       return true;
     }

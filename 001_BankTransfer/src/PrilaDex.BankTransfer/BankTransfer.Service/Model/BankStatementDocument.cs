@@ -54,7 +54,7 @@ namespace PrilaDex.BankTransfer.Service
       public string CurrencyType
       {
         get { return document.GetAttribute(currencyDim) as string; }
-        set { document.SetAttribute(currencyDim, value); }
+        set { document.SetAttribute(currencyDim, value); document.Currency = value; }
       }
     }
 

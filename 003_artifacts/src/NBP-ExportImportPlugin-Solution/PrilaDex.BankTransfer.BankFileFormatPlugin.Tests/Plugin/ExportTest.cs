@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Text;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using PrilaDex.BankTransfer.BankFileFormatPlugin.BOS;
 using PrilaDex.BankTransfer.BankFileFormatPlugin.Getin;
 using PrilaDex.BankTransfer.Service;
 using PrilaDex.BankTransfer.Service.DocumentSystem;
+using PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries;
 using Symfonia.Common.Defs;
 using Symfonia.Common.StructTree.Struct;
 
@@ -87,11 +90,41 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
         [TestMethod]
         public void SendBankTransfersToBank_EmptyList_Succeeds()
         {
-            var bankAccount = new CBankAccount("Rachunek", "Bank", "PL" + PluginTestFiles.PrincipalAccount) { BankSystem = new FileBankSystem() };
+            var bankAccount = new FileBankAccount { BankSystem = new FileBankSystem() };
 
             var result = new Export_PLI_BPH().SendBankTransfersToBank(bankAccount, new List<BankTransferDocument>(), new SendTransfersParameters());
 
-            Assert.IsTrue(result.Success);
+            Assert.IsTrue(result.Success, string.Join("\n", result.GetErrors(true).Select(e => e.Message)));
+        }
+
+        [TestMethod]
+        public void SendBankTransfersToBank_WritesFilesSplitAtMaximumCount()
+        {
+            var format = new Export_PLI_BPH();
+            string folder = Path.Combine(Path.GetTempPath(), "PluginSend" + Guid.NewGuid().ToString("N"));
+            var bankAccount = new FileBankAccount { AccountName = "Rachunek", TransfersFolder = folder };
+            bankAccount.BankSystem = new FileBankSystem { MaximumTransfersQuantityInFile = 2, TransferOutFormat = format };
+            var transfers = new List<BankTransferDocument>();
+            for (int i = 1; i <= 3; i++)
+            {
+                var transfer = PluginTestFiles.Fill(new BankTransferPlainDocument(), i);
+                transfer.Title = "Faktura " + i;
+                transfer.BankAccountElementId = new CIdentifier(Guid.NewGuid());
+                transfers.Add(transfer);
+            }
+
+            var result = format.SendBankTransfersToBank(bankAccount, transfers, new SendTransfersParameters());
+
+            Assert.IsTrue(result.Success, string.Join("\n", result.GetErrors(true).Select(e => e.Message)));
+            var files = Directory.GetFiles(folder, "Rachunek_*p_*.pli");
+            CollectionAssert.AreEquivalent(new[] { 2, 1 }, files.Select(f => File.ReadAllLines(f).Length).ToArray());
+            Assert.IsTrue(transfers.All(t => t.InternalStateId.GuidId == Statuses.Elements.Sent.Guid));
+            Directory.Delete(folder, true);
+        }
+
+        private class FileBankAccount : CBankAccount, IBankAccount
+        {
+            public new IBankSystem BankSystem { get; set; }
         }
 
         private class FileBankSystem : IBankSystem

@@ -95,7 +95,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
             "Wystąpił nieoczekiwany błąd podczas deserializacji listy formatów pobranych z 'Serwisu Bankowego'. ",
             nameof(BankService) + '.' + nameof(GetCompatibilityMatrixAsync)
         );
-        throw new BankTransferException("Wystąpił nieoczekiwany błąd podczas deserializacji listy formatów pobranych z 'Serwisu Bankowego'. ", ex);
+        throw new BankTransferException(ex, "Wystąpił nieoczekiwany błąd podczas deserializacji listy formatów pobranych z 'Serwisu Bankowego'. ");
       }
 
       return result;

@@ -72,6 +72,7 @@ namespace PrilaDex.BankTransfer.Service
                 try
                 {
                     SessionData.Initializing = true;
+                    StatementsOrIntradaysSaved += OnSaveStatementsAndIntradaysDocuments;
 
                     SessionData.Initialized.State = true;
                 }
@@ -101,6 +102,7 @@ namespace PrilaDex.BankTransfer.Service
                 try
                 {
                     SessionData.Initializing = true;
+                    StatementsOrIntradaysSaved -= OnSaveStatementsAndIntradaysDocuments;
 
                     SessionData.Initialized.State = false;
                 }
@@ -154,7 +156,10 @@ namespace PrilaDex.BankTransfer.Service
                             {
                                 string countryCodeDigits = FBankingInfos.CalculateIBANControlDigitsString("PL", undecorated.Substring(2, 24));
                                 if (String.Equals(countryCodeDigits, undecorated.Substring(0, 2)))
+                                {
                                     doc.Header.AccountNumber = "PL" + doc.Header.AccountNumber;
+                                    result.CheckAndVerify(FBankAccounts.GetBankAccountByAccountNoFromDict(doc.Header.AccountNumber, out bankAccount));
+                                }
                             }
                         }
                     }
@@ -232,7 +237,10 @@ namespace PrilaDex.BankTransfer.Service
                             {
                                 string countryCodeDigits = FBankingInfos.CalculateIBANControlDigitsString("PL", undecorated.Substring(2, 24));
                                 if (String.Equals(countryCodeDigits, undecorated.Substring(0, 2)))
+                                {
                                     doc.AccountNumber = "PL" + doc.AccountNumber;
+                                    result.CheckAndVerify(FBankAccounts.GetBankAccountByAccountNoFromDict(doc.AccountNumber, out bankAccount));
+                                }
                             }
                         }
                     }
@@ -680,6 +688,8 @@ namespace PrilaDex.BankTransfer.Service
 
                         IList<SCTMessage> subresults = statementDocument.Result.Subresults;
                         IList<SCTWarning> warnings = statementDocument.Result.Warnings;
+                        if (statementDocument.Result.Success) FTelemetry.TelemetryForStatementFormat(args.BankAccount.BankSystem.StatementInFormatId.GuidId, statementDocument.Currency);
+                        else FTelemetry.TelemetryForStatementFormatError(args.BankAccount.BankSystem.StatementInFormatId.GuidId);
                     }
                 }
 
@@ -970,7 +980,7 @@ namespace PrilaDex.BankTransfer.Service
                             new CCondition(linkedTypes.GuidColumn, BankDocumentsHierarchy.Dictionaries.LinkTypes.Elements.BankOperation.Guid)
                         )
                     ));
-                    id = new CIdentifier(BankDocumentsHierarchy.Dictionaries.LinkTypes.Elements.BankStatement.Guid);
+                    id = new CIdentifier(BankDocumentsHierarchy.Dictionaries.LinkTypes.Elements.BankOperation.Guid);
                     if (linkedTypes.Rows.Count > 0)
                         id.IntId = linkedTypes[0].ElementId;
                 }

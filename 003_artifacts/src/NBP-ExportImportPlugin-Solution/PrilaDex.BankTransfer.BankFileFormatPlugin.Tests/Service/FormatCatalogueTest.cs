@@ -1,0 +1,42 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Microsoft.VisualStudio.TestTools.UnitTesting;
+using Symfonia.Common.Defs;
+
+namespace PrilaDex.BankTransfer.Service.Tests
+{
+    [TestClass]
+    public class FormatCatalogueTest
+    {
+        private static readonly Guid AliorPli = new Guid("{0AC26C50-B5B7-4ED7-A99A-E8DF59E61427}");
+        private static readonly Guid AliorMt940 = new Guid("{C61500E3-902C-4406-B17C-FDD7E105C626}");
+
+        [TestMethod]
+        public void GetBankFormats_FromBothPluginAssemblies_OneById()
+        {
+            ICollection<IBankFormat> formats;
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormats(out formats).Success);
+            var assemblies = formats.Select(f => f.GetType().Assembly.GetName().Name).Distinct().ToList();
+            CollectionAssert.IsSubsetOf(new[] { "PrilaDex.BankTransfer.BankFileFormatPlugin", "PrilaDex.BankTransfer.BankFileFormatPlugin.Beta" }, assemblies);
+            Assert.AreEqual(formats.Count, formats.Select(f => f.Id.GuidId).Distinct().Count());
+
+            ICollection<IBankStatementsReceiveFormat> statementFormats;
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormats(out statementFormats).Success);
+            Assert.IsTrue(statementFormats.Count > 0 && statementFormats.Count < formats.Count);
+
+            IBankTransfersSendFormat transferFormat;
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormat(out transferFormat, new CIdentifier(AliorPli)).Success);
+            Assert.AreEqual("ALIOR - PLI", transferFormat.FormatName);
+            IBankStatementsReceiveFormat statementFormat;
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormat(out statementFormat, new CIdentifier(AliorMt940)).Success);
+            Assert.AreEqual("PrilaDex.BankTransfer.BankFileFormatPlugin.Beta", statementFormat.GetType().Assembly.GetName().Name);
+
+            // a format of the other kind, or an id no plugin has: none
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormat(out statementFormat, new CIdentifier(AliorPli)).Success);
+            Assert.IsNull(statementFormat);
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormat(out transferFormat, new CIdentifier(Guid.NewGuid())).Success);
+            Assert.IsNull(transferFormat);
+        }
+    }
+}
