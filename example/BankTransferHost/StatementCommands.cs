@@ -30,6 +30,8 @@ namespace BankTransferHost
                 bool intradays = args.Length > 1 && args[1].StartsWith("intraday", StringComparison.OrdinalIgnoreCase);
                 var files = args.Skip(1).Where(a => !a.StartsWith("intraday", StringComparison.OrdinalIgnoreCase) && !a.StartsWith("statement", StringComparison.OrdinalIgnoreCase))
                     .Select(Path.GetFullPath).ToArray();
+                foreach (var missing in files.Where(f => !File.Exists(f))) Console.WriteLine("  brak pliku " + missing);
+                if (files.Any(f => !File.Exists(f))) return;
                 var before = StatementDocuments(BankDocumentsHierarchy.Types.Bank.Statement.Guid).Count;
                 var operationsBefore = StatementDocuments(BankDocumentsHierarchy.Types.Bank.Operation.Guid).Count;
                 IResult result;
@@ -56,7 +58,8 @@ namespace BankTransferHost
                 ICollection<BankIntraDayDocument> intradays;
                 using (var stream = File.OpenRead(args[1]))
                     if (!Print("odczyt pliku formatem '" + format.FormatName + "'", format.ImportDocumentsFromBankFile(out statements, out intradays, stream))) return;
-                Console.WriteLine("  odczytano wyciągów: " + statements.Count + ", intraday: " + intradays.Count);
+                Console.WriteLine("  odczytano wyciągów: " + statements.Count + ", intraday: " + intradays.Count + ", operacji: " +
+                    (statements.Sum(st => st.BankOperations.Count) + intradays.Sum(i => i.BankOperations.Count)));
                 Print("zapis odczytanych dokumentów", FBankStatement.SaveReceivedStatementsAndIntradaysDocuments(new StatementsOrIntradaysReceivedEventArgs(0, account, statements, intradays)));
                 foreach (var s in statements.Where(s => !CIdentifier.IsNullOrEmpty(s.Id) && s.Id.IntId > 0)) PrintStatement(s);
                 foreach (var o in intradays.SelectMany(i => i.BankOperations).Where(o => !CIdentifier.IsNullOrEmpty(o.Id) && o.Id.IntId > 0)) PrintOperation(o);

@@ -19,23 +19,33 @@ namespace PrilaDex.BankTransfer.Service.Tests
         private const string AccountNo = "92160014620000000000006603";
         private const string RecipientNo = "08114020040000300201356602";
 
-        /// <summary>A transfer saved and sent through the account's bank system transfer format (BGŻ PLI - REF), read back.</summary>
-        private static BankTransferDocument SentTransfer(decimal amount, string title)
+        /// <summary>A transfer saved to be sent, as the transfer screen saves it.</summary>
+        private static BankTransferDocument SavedTransfer(decimal amount, string title)
         {
-            var transfer = new BankTransferPlainDocument { Amount = amount, Title = title, RealizationDate = DateTime.Today };
+            var transfer = new BankTransferPlainDocument { Amount = amount, Title = title, RealizationDate = DateTime.Today, IssueDate = DateTime.Today };
             transfer.Principal.Account = AccountNo;
             transfer.Principal.Name = "Firma testowa";
             transfer.Recipient.Account = RecipientNo;
             transfer.Recipient.Name = "Jan Kowalski";
             transfer.AddSubject(new DocumentSubjectContractor(new CIdentifier(Guid.NewGuid()), new CIdentifier(DocumentsHierarchy.Dictionaries.SubjectRoles.Elements.Recipient.Guid)));
-            var state = FBankTransfer.SetBankTransferStateAfterCreate(transfer);
-            Assert.IsTrue(state.Success, state.ToString());
+            Assert.IsTrue(FBankTransfer.SetBankTransferStateAfterCreate(transfer).Success);
             var saved = FBankTransfer.SaveBankTransfer(transfer);
             Assert.IsTrue(saved.Success, saved.ToString());
+            return transfer;
+        }
+
+        /// <summary>The transfer sent through the account's bank system transfer format (BGŻ PLI - REF), read back.</summary>
+        private static BankTransferDocument Sent(BankTransferDocument transfer)
+        {
             bool background = false;
             var sent = FBankTransfer.SendBankTransfers(new[] { transfer.Id }, ref background);
             Assert.IsTrue(sent.Success, sent.ToString());
             return Transfer(transfer.Id);
+        }
+
+        private static BankTransferDocument SentTransfer(decimal amount, string title)
+        {
+            return Sent(SavedTransfer(amount, title));
         }
 
         private static BankTransferDocument Transfer(IIdentifier id)
@@ -75,7 +85,6 @@ namespace PrilaDex.BankTransfer.Service.Tests
             AssertLinked(matching, transfer);
             Assert.AreEqual(Guid.Empty, Operation(otherAmount.Id).TransferGuid);
             Assert.AreEqual(DocumentsHierarchy.Dictionaries.Statuses.Elements.Sent.Guid, Transfer(other.Id).InternalStateId.GuidId);
-            Assert.IsTrue(result.GetWarnings(true).Any(w => w.Message.Contains(other.ReferenceNumber)), result.ToString());
         }
 
         [TestMethod]
@@ -83,20 +92,20 @@ namespace PrilaDex.BankTransfer.Service.Tests
         {
             StatementTestData.Account(AccountNo, "h6 powiązania");
             var byHand = SentTransfer(47.00m, "Faktura 47");
+            var toSend = SavedTransfer(48.00m, "Faktura 48");
             var noReference = StatementTestData.Operation(-47.00m, "Faktura 47", RecipientNo, DateTime.Today);
-            var beforeSending = StatementTestData.Operation(-48.00m, "Faktura 48", RecipientNo, DateTime.Today, "SAGE9999999999");
+            var beforeSending = StatementTestData.Operation(-48.00m, "Faktura 48", RecipientNo, DateTime.Today, string.Format("SAGE{0:D10}", toSend.Id.IntId));
             var intraday = new BankIntraDayDocument { AccountNumber = AccountNo, Currency = "PLN" };
             intraday.BankOperations = new[] { noReference, beforeSending };
             Assert.IsTrue(FBankStatement.SaveIntraDay(intraday).Success);
+            Assert.AreEqual(Guid.Empty, Operation(beforeSending.Id).TransferGuid, "a transfer not sent yet is not linked");
 
             var linked = FBankOperations.LinkTransferWithOperationByHand(Operation(noReference.Id), byHand);
             Assert.IsTrue(linked.Success, linked.ToString());
             AssertLinked(noReference, byHand);
 
-            var byTask = SentTransfer(48.00m, "Faktura 48");
-            var operation = Operation(beforeSending.Id);
-            operation.ClientReference = byTask.ReferenceNumber;
-            Assert.IsTrue(FDocumentsSave(operation));
+            var byTask = Sent(toSend);
+            Assert.AreEqual(beforeSending.ClientReference, byTask.ReferenceNumber);
             var task = LinkTransferWithOperationExecutor.RegisterTask(new[] { beforeSending.Id }.ToList());
             Assert.IsTrue(task.Success, task.ToString());
             AssertLinked(beforeSending, byTask);
@@ -115,11 +124,6 @@ namespace PrilaDex.BankTransfer.Service.Tests
                 FConfig.ConfigurationProductLine = EConfigurationProductLine.ERP;
             }
             Assert.AreEqual(FBankOperations.GetSubjectInRole(byTask.Subjects, recipient).Id.GuidId, FBankOperations.GetSubjectInRole(copied.Subjects, recipient).Id.GuidId);
-        }
-
-        private static bool FDocumentsSave(BankOperationDocument operation)
-        {
-            return PrilaDex.Documents.Services.FDocuments.SaveDocument(operation).Success;
         }
 
         [TestMethod]

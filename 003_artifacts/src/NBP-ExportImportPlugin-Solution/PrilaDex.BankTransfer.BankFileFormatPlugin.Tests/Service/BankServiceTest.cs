@@ -23,14 +23,21 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
         public Converter(string arguments = "")
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe() + "\" " + port + " " + arguments) { UseShellExecute = false, RedirectStandardOutput = true });
-            StringAssert.StartsWith(process.StandardOutput.ReadLine(), "BankConverter:");
-            new System.Threading.Thread(() => process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
-            Url = "http://127.0.0.1:" + port;
+            for (int attempt = 1; ; attempt++)
+            {
+                var listener = new TcpListener(IPAddress.Loopback, 0);
+                listener.Start();
+                int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                listener.Stop();
+                process = Process.Start(new ProcessStartInfo("mono", "\"" + Exe() + "\" " + port + " " + arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+                var line = process.StandardOutput.ReadLine();
+                if (line == null && attempt < 3) continue; // the port was taken meanwhile
+                StringAssert.StartsWith(line ?? process.StandardError.ReadToEnd(), "BankConverter:");
+                new System.Threading.Thread(() => process.StandardOutput.ReadToEnd()) { IsBackground = true }.Start();
+                new System.Threading.Thread(() => process.StandardError.ReadToEnd()) { IsBackground = true }.Start();
+                Url = "http://127.0.0.1:" + port;
+                return;
+            }
         }
 
         /// <summary>BankConverter.exe built beside the tests, in the artifacts layout or in its own bin folder.</summary>
@@ -58,6 +65,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         private static readonly Guid PkoPain = new Guid("5b0c2d7e-8a41-4c3e-9f25-1d6a7e3b9c01"), BphMt940 = new Guid("8c027807-23b7-4a0e-aa2e-e113ded6b6d9");
         private static Converter converter;
         private static string baseApiUrl;
+        private static readonly List<string> folders = new List<string>();
 
         [ClassInitialize]
         public static void Start(TestContext context)
@@ -75,6 +83,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             PrilaDex.Tools.ParametersService.SetParameterValue(PrilaDex.DocumentsSystem.ParametersFuncionality.EP_BankTransferLogToCloud, false);
             BankService.BankService.Instance.BaseApiUrl = baseApiUrl;
             converter.Dispose();
+            foreach (var folder in folders.Where(Directory.Exists)) Directory.Delete(folder, true);
         }
 
         [TestInitialize]
@@ -141,7 +150,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             var folder = Account("75102010260000000000000912", "h9 serwis paczki", 1, "UTF8");
             var a = TransferTestData.Saved(TransferTestData.Plain("75102010260000000000000912", 1m));
             var b = TransferTestData.Saved(TransferTestData.Plain("75102010260000000000000912", 2m));
-            var matrix = Path.Combine(folder, "..", "h9-empty-matrix.json");
+            var matrix = Path.Combine(Path.GetTempPath(), "h9-empty-matrix-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(matrix, @"{""endpoints"":{""payment"":{""supportedBanks"":[]}}}");
             bool background = false;
             try
@@ -154,7 +163,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
                     var errors = TransferTestData.Errors(result);
                     StringAssert.Contains(errors, "Serwis Bankowy: Błąd HTTP: ServiceUnavailable (HTTP 503), liczba prób: 3. Szczegóły: Service Unavailable");
                     StringAssert.Contains(errors, "Przerwano wysyłanie - pozostałe przelewy (1) nie zostały wysłane.");
-                    Assert.AreEqual(0, Directory.GetFiles(folder).Length);
+                    Assert.AreEqual(0, Directory.GetFiles(folder).Length, string.Join(", ", Directory.GetFiles(folder)) + errors);
 
                     // 503 once, then converted
                     result = FBankTransfer.SendBankTransfers(new[] { b.Id }, ref background);
@@ -189,8 +198,8 @@ namespace PrilaDex.BankTransfer.Service.Tests
             system.TransferOutFormatParameters.Single(p => p.PropertyName == "EncodingType").Value = encoding;
             var result = FBankSystem.SaveBankSystem(system);
             Assert.IsTrue(result.Success, result.ToString());
-            var folder = Path.Combine(Path.GetTempPath(), "h9-transfers-" + accountNo);
-            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+            var folder = Path.Combine(Path.GetTempPath(), "h9-transfers-" + accountNo + "-" + Guid.NewGuid().ToString("N"));
+            folders.Add(folder);
             result = FBankAccounts.SaveBankAccount(new CBankAccount("Rachunek " + accountNo.Substring(22), "PKO BP", accountNo)
             {
                 Currency = "PLN", SWIFT_BIC = "BPKOPLPW", TransfersFolder = folder, BankSystemGuid = system.Id.GuidId
