@@ -179,7 +179,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             statementDocument.Header.AccountNumber = FBankingInfos.UndecorateAccountNo(statementXml.StatementAccountNo.Trim());
 
             statementDocument.Header.OpenBalance.Balance = Decimal.Parse(statementXml.OpenBallance.Amount, NumberStyles.Any,
-                                                                            new NumberFormatInfo() { NumberDecimalSeparator = "," });
+                                                                            new NumberFormatInfo() { NumberDecimalSeparator = ",", NumberGroupSeparator = " " });
             statementDocument.Header.OpenBalance.BalanceSignType = statementXml.OpenBallance.Sign;
             statementDocument.Header.OpenBalance.CurrencyType = statementXml.Currency;
 
@@ -197,7 +197,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
             //Footer
             statementDocument.Footer.CloseBalance.Balance = Decimal.Parse(statementXml.CloseBallance.Amount, NumberStyles.Any,
-                                                                           new NumberFormatInfo() { NumberDecimalSeparator = "," });
+                                                                           new NumberFormatInfo() { NumberDecimalSeparator = ",", NumberGroupSeparator = " " });
             statementDocument.Footer.CloseBalance.BalanceSignType = statementXml.CloseBallance.Sign;
             statementDocument.Footer.CloseBalance.CurrencyType = statementXml.Currency;
         }

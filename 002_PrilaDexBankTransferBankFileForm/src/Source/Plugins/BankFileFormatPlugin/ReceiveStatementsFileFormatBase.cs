@@ -802,6 +802,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 					switch ( signType )
 					{
 						case BankOperationType.D:
+						case BankOperationType.RC:
 							start = "-";
 							break;
 

@@ -86,10 +86,20 @@ namespace PrilaDex.BankTransfer.Service.Tests
             foreach (var folder in folders.Where(Directory.Exists)) Directory.Delete(folder, true);
         }
 
+        private System.Threading.SynchronizationContext testContext;
+
+        /// <summary>The test runs on a UI thread, as the ERP's screens call the facades (see UiSynchronizationContext).</summary>
         [TestInitialize]
         public void UiThread()
         {
+            testContext = System.Threading.SynchronizationContext.Current;
             UiSynchronizationContext.Install();
+        }
+
+        [TestCleanup]
+        public void NoUiThread()
+        {
+            System.Threading.SynchronizationContext.SetSynchronizationContext(testContext);
         }
 
         [TestMethod]
@@ -112,6 +122,24 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.AreSame(pko, found);
             Assert.IsInstanceOfType(found, typeof(IBankSystemPart));
             CollectionAssert.Contains(((ISupportedBankTransferTypesInfo)found).SupportedBankTransferTypes.ToList(), typeof(BankTransferCurrencyDocument));
+
+            // a matrix the client cannot read: the cause stays with the error
+            var matrix = Path.Combine(Path.GetTempPath(), "h9-bad-matrix-" + Guid.NewGuid().ToString("N") + ".json");
+            File.WriteAllText(matrix, @"{""lastUpdated"":""wczoraj""}");
+            try
+            {
+                using (var bad = new Converter("--matrix \"" + matrix + "\""))
+                {
+                    BankService.BankService.Instance.BaseApiUrl = bad.Url;
+                    var ex = Assert.ThrowsException<BankTransferException>(() => System.Threading.Tasks.Task.Run(() => BankService.BankService.Instance.GetCompatibilityMatrixAsync(Authentication.GetValidToken())).GetAwaiter().GetResult());
+                    Assert.IsInstanceOfType(ex.InnerException, typeof(Newtonsoft.Json.JsonException));
+                }
+            }
+            finally
+            {
+                BankService.BankService.Instance.BaseApiUrl = converter.Url;
+                File.Delete(matrix);
+            }
         }
 
         [TestMethod]
