@@ -13,7 +13,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
         {
             ConvertToUppercase = true;
             ZUSPayerIdentifierRequired = true;
-            IllegalCharsPattern = @"[^!@#\$%\^&\*\(\)\-\+[\]{}:;<>\.\?~`'\/,_=0-9a-zA-Z\p{L}]";
+            IllegalCharsPattern = @"[^ !@#\$%\^&\*\(\)\-\+[\]{}:;<>\.\?~`'\/,_=0-9a-zA-Z\p{L}]";
         }
 
         private Guid formatGuid = new Guid("{FBA6DEBA-1101-4ED7-B554-48DD60C65464}");
