@@ -102,6 +102,27 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Tests
         }
 
         [TestMethod]
+        public void ImportEConnectPko_ChecksClosingBalanceFromOpeningBalance()
+        {
+            var fields = Enumerable.Repeat("\"\"", 40).ToArray();
+            fields[0] = fields[23] = fields[31] = "2024-01-02";
+            fields[1] = "200,00";
+            fields[2] = "\"PLN\"";
+            fields[3] = "\"Faktura 9\"";
+            fields[22] = "\"PL61109010140000071219812874\"";
+            fields[29] = "1000,00";
+            fields[39] = "1200,00";
+            ICollection<BankStatementDocument> statements;
+            ICollection<BankIntraDayDocument> intraDays;
+            var result = new Import_eConnect_PKO().ImportDocumentsFromBankFile(out statements, out intraDays,
+                new MemoryStream(Encoding.GetEncoding(1250).GetBytes(string.Join(";", fields) + "\r\n")));
+
+            Assert.IsTrue(result.Success && !result.GetWarnings(true).Any(), string.Join("\n", result.GetErrors(true).Concat(result.GetWarnings(true)).Select(e => e.Message)));
+            Assert.AreEqual(1200.00m, statements.Single().Footer.CloseBalance.Balance);
+            Assert.AreEqual(200.00m, statements.Single().BankOperations.Single().Amount);
+        }
+
+        [TestMethod]
         public void Imports_AreFoundByThePluginScanner()
         {
             var imports = new[] { typeof(CitiHandlowy.CitiDirectEB.Import_MT940_942_Citi_Handlowy_CitiDirect_EB), typeof(CreditAgricole.Import_MT940_CreditAgricole),

@@ -28,6 +28,9 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             Assert.AreEqual("110,20240115,15000,10901014,0,\"61109010140000071219812874\",\"27114020040000300201355387\"," +
                             "\"FIRMA SP Z O O||UL. POLNA 1|00-001 WARSZAWA\",\"JAN KOWALSKI||UL. LESNA 2|00-002 KRAKOW\"," +
                             "0,11402004,\"FAKTURA 1/2024|||\",\"\",\"\",\"51\",\"\"\r\n", text);
+
+            // Raiffeisen's character set keeps the spaces of names and titles
+            StringAssert.Contains(PluginTestFiles.Export(new Export_PLI_RAIFFEISEN(), Encoding.GetEncoding(852), transfer), "\"JAN KOWALSKI||UL. LESNA 2|");
         }
 
         [TestMethod]

@@ -81,7 +81,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.PKO
         {
             int statementOrder = 0;
             int dayOrder = 0;
-            decimal operationsSum = 0.0m;
+            decimal operationsSum = document.Header.OpenBalance.Balance;
             DateTime accountingDate = DateTime.MinValue;
             do
             {
