@@ -14,7 +14,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
         private static IBankAccount Saved(string accountNo, string name, string currency, string systemName)
         {
-            var account = new CBankAccount(name, "Bank Pekao", accountNo) { Currency = currency, StatementsFolder = "/tmp/h4-w", TransfersFolder = "/tmp/h4-p" };
+            var account = new CBankAccount(name, "Bank Pekao", accountNo) { Currency = currency, StatementsFolder = "Wyciagi", TransfersFolder = "Przelewy" };
             if (systemName != null)
             {
                 IBankSystem system;
@@ -31,7 +31,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SaveBankAccount_ComesBackByIdNumberAndName_DefaultThenRemoved()
         {
-            var saved = Saved("PL" + Pln, "Rachunek h4", "PLN", "Alior Bank SA");
+            var saved = Saved("PL" + Pln, "Rachunek testowy", "PLN", "Alior Bank SA");
             // the ERP's company data (read by the module through a 5 s cache): the account made the main one
             ICompany company;
             Assert.IsTrue(FCompany.GetCompany(out company).Success);
@@ -40,12 +40,12 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
             IBankAccount byNumber, byId, byName, byDefault;
             Assert.IsTrue(FBankAccounts.GetBankAccountByAccountNo(Pln, out byNumber).Success);
-            Assert.AreEqual("Rachunek h4", byNumber.AccountName);
-            Assert.AreEqual("/tmp/h4-w", byNumber.StatementsFolder);
-            Assert.AreEqual("/tmp/h4-p", byNumber.TransfersFolder);
+            Assert.AreEqual("Rachunek testowy", byNumber.AccountName);
+            Assert.AreEqual("Wyciagi", byNumber.StatementsFolder);
+            Assert.AreEqual("Przelewy", byNumber.TransfersFolder);
             Assert.AreEqual("Alior Bank SA", byNumber.BankSystem.Name);
             Assert.IsTrue(FBankAccounts.GetBankAccountById(saved.Element.Id, out byId).Success);
-            Assert.IsTrue(FBankAccounts.GetBankAccountByName("Rachunek h4", out byName).Success);
+            Assert.IsTrue(FBankAccounts.GetBankAccountByName("Rachunek testowy", out byName).Success);
             Assert.AreEqual(byNumber.Element.Id.GuidId, byId.Element.Id.GuidId);
             Assert.AreEqual(byNumber.Element.Id.GuidId, byName.Element.Id.GuidId);
 
@@ -70,7 +70,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void BadAccount_RefusedWithTheMessage()
         {
-            var wrongNumber = FBankAccounts.SaveBankAccount(new CBankAccount("Rachunek h4 zły", "Bank Pekao", "13124000000000000000000499"));
+            var wrongNumber = FBankAccounts.SaveBankAccount(new CBankAccount("Rachunek testowy zły", "Bank Pekao", "13124000000000000000000499"));
             Assert.AreEqual("Numer rachunku '13124000000000000000000499' nie jest poprawnym numerem NRB", Errors(wrongNumber));
             var emptyName = FBankAccounts.SaveBankAccount(new CBankAccount("", "Bank Pekao", Eur));
             Assert.AreEqual("Nazwa rachunku bankowego nie może być pusta", Errors(emptyName));
@@ -83,12 +83,12 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.IsFalse(access);
 
             // an account without a bank system: no statements; a EUR account: not for a PLN transfer format
-            account = Saved(Eur, "Rachunek h4 EUR", "EUR", null);
+            account = Saved(Eur, "Rachunek testowy EUR", "EUR", null);
             IBankSystem system;
             Assert.IsTrue(FBankAccounts.GetBankSystemForAccount(account.Element.Id, out system).Success);
             Assert.IsNull(system);
             var receive = FBankStatement.ReceiveStatementsOrIntradaysFromBank(new[] { account }, true);
-            Assert.AreEqual("Nie można odebrać wyciągu gdyż rachunek bankowy 'Rachunek h4 EUR' nie ma przypisanego systemu bankowego", Errors(receive));
+            Assert.AreEqual("Nie można odebrać wyciągu gdyż rachunek bankowy 'Rachunek testowy EUR' nie ma przypisanego systemu bankowego", Errors(receive));
             Assert.IsTrue(FBankSystem.GetBankSystemByName("Alior Bank SA", out system).Success);
             Assert.IsFalse(FBankAccounts.IsAccountCurrencySupportedByPlugin(account, system.TransferOutFormat));
             Assert.IsTrue(FBankAccounts.RemoveBankAccount(account.Element.Id).Success);

@@ -73,7 +73,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SavedStatement_LinksOperationByReferenceAmountAndAccounts()
         {
-            StatementTestData.Account(AccountNo, "h6 powiązania");
+            StatementTestData.Account(AccountNo, "Powiązania");
             var transfer = SentTransfer(45.00m, "Faktura 45");
             var other = SentTransfer(46.00m, "Faktura 46");
             var matching = StatementTestData.Operation(-45.00m, "Faktura 45", RecipientNo, reference: transfer.ReferenceNumber);
@@ -90,7 +90,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void ByHand_ByTask_CopySubject()
         {
-            StatementTestData.Account(AccountNo, "h6 powiązania");
+            StatementTestData.Account(AccountNo, "Powiązania");
             var byHand = SentTransfer(47.00m, "Faktura 47");
             var toSend = SavedTransfer(48.00m, "Faktura 48");
             var noReference = StatementTestData.Operation(-47.00m, "Faktura 47", RecipientNo, DateTime.Today);
@@ -129,7 +129,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void RoundTrip_TransferSentInRefFormat_StatementImportedInRefFormat_Linked()
         {
-            var account = StatementTestData.Account(AccountNo, "h6 powiązania");
+            var account = StatementTestData.Account(AccountNo, "Powiązania");
             var transfer = SentTransfer(49.00m, "Faktura 49");
             string sentFile = Directory.GetFiles(Environment.ExpandEnvironmentVariables(account.TransfersFolder), "*.pli")
                 .Single(f => File.ReadAllText(f, Encoding.GetEncoding(1250)).Contains("FAKTURA 49"));

@@ -124,7 +124,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             CollectionAssert.Contains(((ISupportedBankTransferTypesInfo)found).SupportedBankTransferTypes.ToList(), typeof(BankTransferCurrencyDocument));
 
             // a matrix the client cannot read: the cause stays with the error
-            var matrix = Path.Combine(Path.GetTempPath(), "h9-bad-matrix-" + Guid.NewGuid().ToString("N") + ".json");
+            var matrix = Path.Combine(Path.GetTempPath(), "bank-service-bad-matrix-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(matrix, @"{""lastUpdated"":""wczoraj""}");
             try
             {
@@ -145,7 +145,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SendThroughService_ConvertedFileInTheSystemsEncoding()
         {
-            var folder = Account("05102010260000000000000911", "h9 serwis 1250", 1000, "Windows_1250");
+            var folder = Account("05102010260000000000000911", "Serwis 1250", 1000, "Windows_1250");
             var first = TransferTestData.Saved(TransferTestData.Plain("05102010260000000000000911", 123.45m));
             var second = TransferTestData.Plain("05102010260000000000000911", 10m);
             second.Recipient.Name = "Zakład Łódź";
@@ -175,10 +175,10 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SendThroughService_TransientErrorsRetriedDataErrorsNot_EachReachesTheResult()
         {
-            var folder = Account("75102010260000000000000912", "h9 serwis paczki", 1, "UTF8");
+            var folder = Account("75102010260000000000000912", "Serwis paczki", 1, "UTF8");
             var a = TransferTestData.Saved(TransferTestData.Plain("75102010260000000000000912", 1m));
             var b = TransferTestData.Saved(TransferTestData.Plain("75102010260000000000000912", 2m));
-            var matrix = Path.Combine(Path.GetTempPath(), "h9-empty-matrix-" + Guid.NewGuid().ToString("N") + ".json");
+            var matrix = Path.Combine(Path.GetTempPath(), "bank-service-empty-matrix-" + Guid.NewGuid().ToString("N") + ".json");
             File.WriteAllText(matrix, @"{""endpoints"":{""payment"":{""supportedBanks"":[]}}}");
             bool background = false;
             try
@@ -226,7 +226,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             system.TransferOutFormatParameters.Single(p => p.PropertyName == "EncodingType").Value = encoding;
             var result = FBankSystem.SaveBankSystem(system);
             Assert.IsTrue(result.Success, result.ToString());
-            var folder = Path.Combine(Path.GetTempPath(), "h9-transfers-" + accountNo + "-" + Guid.NewGuid().ToString("N"));
+            var folder = Path.Combine(Path.GetTempPath(), "bank-service-transfers-" + accountNo + "-" + Guid.NewGuid().ToString("N"));
             folders.Add(folder);
             result = FBankAccounts.SaveBankAccount(new CBankAccount("Rachunek " + accountNo.Substring(22), "PKO BP", accountNo)
             {

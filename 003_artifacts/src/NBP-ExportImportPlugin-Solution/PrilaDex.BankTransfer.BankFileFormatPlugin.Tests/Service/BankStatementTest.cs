@@ -27,7 +27,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void Receive_SavesWhatTheFormatReadWithAttachments_SkipsVatAccount()
         {
-            var account = StatementTestData.Account(AccountNo, "h6 wyciągi");
+            var account = StatementTestData.Account(AccountNo, "Wyciągi");
             string dir = StatementTestData.Folder();
             string file = Path.Combine(dir, "w1.sta"), pdf = Path.Combine(dir, "w1.pdf");
             File.WriteAllText(file, StatementTestData.Mt940(AccountNo, "00001/001", DateTime.Today, "150,00", "C", "Faktura 1"), Encoding.GetEncoding(852));
@@ -40,7 +40,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             CollectionAssert.AreEquivalent(new[] { "w1.sta", "w1.pdf" }, statement.Attachments.Select(a => a.Name).ToArray());
             Assert.AreEqual(150.00m, StatementTestData.Operations(statement).Single().Amount);
 
-            var vatAccount = StatementTestData.Account(VatAccountNo, "h6 VAT", vat: true);
+            var vatAccount = StatementTestData.Account(VatAccountNo, "Rachunek VAT", vat: true);
             var vatStatement = StatementTestData.Statement(VatAccountNo, "V/1", DateTime.Today, StatementTestData.Operation(10m, "VAT", ContractorNo));
             var saved = FBankStatement.SaveReceivedStatementsAndIntradaysDocuments(new StatementsOrIntradaysReceivedEventArgs(0, vatAccount, new[] { vatStatement }, new BankIntraDayDocument[0]));
 
@@ -52,7 +52,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SaveStatement_SavesOperationsOnce_LinksThem_RefusesDuplicate()
         {
-            StatementTestData.Account(AccountNo, "h6 wyciągi");
+            StatementTestData.Account(AccountNo, "Wyciągi");
             var contractor = new CContractor { Name = "Jan Kowalski", BankingInfo = new CBankingInfo { Accounts = new IAccount[] { new CAccount("k", "b", ContractorNo) } } };
             Assert.IsTrue(FContractors.SaveContractor(contractor).Success);
             DateTime day = DateTime.Today.AddDays(-3);
@@ -89,7 +89,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void RemoveStatementAndOperations_CheckRights_KeepOperationsOfStatements()
         {
-            StatementTestData.Account(AccountNo, "h6 wyciągi");
+            StatementTestData.Account(AccountNo, "Wyciągi");
             DateTime day = DateTime.Today.AddDays(-5);
             var statement = StatementTestData.Statement(AccountNo, "00003/001", day, StatementTestData.Operation(12m, "Do usunięcia", ContractorNo, day));
             Assert.IsTrue(FBankStatement.SaveStatement(statement).Success);
@@ -129,7 +129,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
         public static string Folder()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "h6-bank-statements-" + Guid.NewGuid().ToString("N"));
+            string dir = Path.Combine(Path.GetTempPath(), "bank-statements-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
             return dir;
         }
@@ -139,7 +139,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             IBankAccount account;
             FBankAccounts.GetBankAccountByAccountNo(number, out account);
             if (account != null) return account;
-            var system = new CBankSystem { Name = "h6 " + name, StatementInFormatId = new CIdentifier(ParibasRefImport), TransferOutFormatId = new CIdentifier(BgzRefExport) };
+            var system = new CBankSystem { Name = "System " + name, StatementInFormatId = new CIdentifier(ParibasRefImport), TransferOutFormatId = new CIdentifier(BgzRefExport) };
             Assert.IsTrue(FBankSystem.SaveBankSystem(system).Success);
             string dir = Folder();
             var created = new CBankAccount(name, "BNP Paribas", number) { Currency = "PLN", VatAccount = vat, BankSystem = system, StatementsFolder = dir, TransfersFolder = dir };

@@ -29,11 +29,11 @@ namespace PrilaDex.BankTransfer.Service.Tests
         [TestMethod]
         public void SaveBankSystem_ComesBackWithItsFormats_ThenRemoved()
         {
-            var system = new CBankSystem { Name = "System h4", StatementInFormatId = new CIdentifier(AliorMt940), TransferOutFormatId = new CIdentifier(AliorPli), MaximumTransfersQuantityInFile = 50 };
+            var system = new CBankSystem { Name = "System testowy", StatementInFormatId = new CIdentifier(AliorMt940), TransferOutFormatId = new CIdentifier(AliorPli), MaximumTransfersQuantityInFile = 50 };
             Assert.IsTrue(FBankSystem.SaveBankSystem(system).Success);
 
             IBankSystem read;
-            Assert.IsTrue(FBankSystem.GetBankSystemByName("system H4", out read).Success);
+            Assert.IsTrue(FBankSystem.GetBankSystemByName("system TESTOWY", out read).Success);
             Assert.AreEqual(system.Id.GuidId, read.Id.GuidId);
             Assert.AreEqual("ALIOR - PLI", read.TransferOutFormat.FormatName);
             Assert.AreEqual(AliorMt940, read.StatementInFormat.Id.GuidId);

@@ -17,7 +17,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             if (account != null) return account;
             IBankSystem system;
             Assert.IsTrue(FBankSystem.GetBankSystemByName("Bank BPH SA", out system).Success);
-            var folder = Path.Combine(Path.GetTempPath(), "h5-transfers-" + accountNo);
+            var folder = Path.Combine(Path.GetTempPath(), "przelewy-" + accountNo);
             if (Directory.Exists(folder)) Directory.Delete(folder, true);
             account = new CBankAccount("Rachunek " + accountNo.Substring(22), "Bank BPH", accountNo)
             {

@@ -25,8 +25,8 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.IsTrue(rights.All(Granted));
             Assert.IsTrue(FBankTransferPermissions.IsPermissionGranted(Guid.Empty, out bool none).Error);
 
-            var system = new CBankSystem { Name = "System h4 bez prawa" };
-            var account = new CBankAccount("Rachunek h4 bez prawa", "Bank Pekao", "56124000000000000000000403");
+            var system = new CBankSystem { Name = "System testowy bez prawa" };
+            var account = new CBankAccount("Rachunek testowy bez prawa", "Bank Pekao", "56124000000000000000000403");
             try
             {
                 FPermissions.Deny(FBankTransferPermissions.Operations.EditBankSystemsRightGuid);
