@@ -30,7 +30,7 @@ namespace Symfonia.Common.Application
     public static partial class ApplicationLineResourcesManager
     {
         public const string APP_SessionClientId = "APP_SessionClientId";
-        public static readonly System.Collections.Generic.Dictionary<string, string> GeneralTextResources = new System.Collections.Generic.Dictionary<string, string> { { APP_SessionClientId, "RDF" } };
+        private static readonly System.Collections.Generic.Dictionary<string, string> GeneralTextResources = new System.Collections.Generic.Dictionary<string, string> { { APP_SessionClientId, "RDF" } };
         public static string GetGeneralTextResource(string name) => GeneralTextResources.TryGetValue(name, out var text) ? text : name;
     }
 }

@@ -370,14 +370,6 @@ namespace Symfonia.Common.DAL
         public partial class RegisterEntitiesEventArgs : EventArgs { }
         public delegate IResult RegisterEntitiesEventHandler(RegisterEntitiesEventArgs e);
         public static event RegisterEntitiesEventHandler RegisterEntitiesEvent;
-
-        public static IResult RegisterEntities()
-        {
-            var result = new CResult("DALFRegistration.RegisterEntities");
-            if (RegisterEntitiesEvent != null)
-                foreach (RegisterEntitiesEventHandler h in RegisterEntitiesEvent.GetInvocationList()) result.Check(h(new RegisterEntitiesEventArgs()));
-            return result;
-        }
     }
 
     public enum DALFLockTypeEnum { Read, Write }
@@ -465,7 +457,7 @@ namespace Symfonia.Common.DAL
 
     public static partial class UserInfosUtility
     {
-        public static readonly Dictionary<string, DALExceptionUserInfo> DALExceptionUserInfos = new Dictionary<string, DALExceptionUserInfo>();
+        private static readonly Dictionary<string, DALExceptionUserInfo> DALExceptionUserInfos = new Dictionary<string, DALExceptionUserInfo>();
         public static void AddDALExceptionUserInfo(DALExceptionUserInfo info) { lock (DALExceptionUserInfos) DALExceptionUserInfos[info.ConstraintName] = info; }
     }
 }

@@ -207,8 +207,7 @@ namespace Symfonia.Common.Defs
         private readonly TransScope outer;
         public TransScope() { outer = current; current = this; }
         public static TransScope Current => current;
-        public bool Completed { get; private set; }
-        public void Complete() { Completed = true; }
+        public void Complete() { }
         public void Dispose() { if (current == this) current = outer; }
     }
 

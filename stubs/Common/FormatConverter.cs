@@ -11,26 +11,20 @@ namespace FormatConverter.Infrastructure
     public interface ITargetFieldInfo
     {
         string Name { get; }
-        bool Optional { get; }
         string DisplayName { get; }
-        int Order { get; }
-        string Description { get; }
     }
 
     public partial class TargetField<TSetter, T> : ITargetFieldInfo
     {
         private readonly Action<TSetter, T, string> setter;
 
-        public TargetField(string name, bool optional, string displayName, int order, string description, Action<TSetter, T, string> setter)
+        public TargetField(string name, string displayName, Action<TSetter, T, string> setter)
         {
-            Name = name; Optional = optional; DisplayName = displayName; Order = order; Description = description; this.setter = setter;
+            Name = name; DisplayName = displayName; this.setter = setter;
         }
 
         public string Name { get; }
-        public bool Optional { get; }
         public string DisplayName { get; }
-        public int Order { get; }
-        public string Description { get; }
         public void SetValue(TSetter target, T obj, string value) => setter(target, obj, value);
     }
 
@@ -40,7 +34,7 @@ namespace FormatConverter.Infrastructure
         private readonly List<TargetField<TSetter, T>> fields = new List<TargetField<TSetter, T>>();
 
         public void Add(string name, bool optional, string displayName, int order, string description, Action<TSetter, T, string> setter)
-            => fields.Add(new TargetField<TSetter, T>(name, optional, displayName, order, description, setter));
+            => fields.Add(new TargetField<TSetter, T>(name, displayName, setter));
 
         public IEnumerator<TargetField<TSetter, T>> GetEnumerator() => fields.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

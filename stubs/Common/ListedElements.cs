@@ -73,7 +73,7 @@ namespace PrilaDex.App.Interfaces
         public string Name { get; }
         public bool Visible { get; }
         public Guid DocumentTypeGuid { get; }
-        public List<IListedDetailedElementFeatureFilterValue> FilterValues { get; } = new List<IListedDetailedElementFeatureFilterValue>();
-        public void AddFilterValue(IListedDetailedElementFeatureFilterValue value) => FilterValues.Add(value);
+        private readonly List<IListedDetailedElementFeatureFilterValue> filterValues = new List<IListedDetailedElementFeatureFilterValue>();
+        public void AddFilterValue(IListedDetailedElementFeatureFilterValue value) => filterValues.Add(value);
     }
 }

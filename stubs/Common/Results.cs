@@ -113,7 +113,6 @@ namespace Symfonia.Common.Defs
         public IResult Add(string name, object value) { Values[name] = value; return this; }
         public CResult Append(IResult subResult) => Check(subResult);
         public IResult AddInfo(string info) { usersInfos.Add(new SCTUserInfo(info)); return this; }
-        public IResult AddWarning(string warning) { warnings.Add(new SCTWarning(warning)); return this; }
 
         private bool IsKnown(IResult r)
         {

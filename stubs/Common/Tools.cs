@@ -59,20 +59,13 @@ namespace PrilaDex.Tools
 
     public partial class PermissionRequest
     {
-        public PermissionRequest(IIdentifier operationId, List<PermissionRequest> propagations = null)
-        {
-            OperationId = operationId;
-            Propagations = propagations ?? new List<PermissionRequest>();
-        }
-        public IIdentifier OperationId { get; }
-        public List<PermissionRequest> Propagations { get; }
+        public PermissionRequest(IIdentifier operationId, List<PermissionRequest> propagations = null) { }
     }
 
     /// <summary>A block run with extra rights; rights are granted in the stand-in anyway.</summary>
     public partial class PermissionScope : IDisposable
     {
-        public PermissionScope(PermissionRequest request) { Request = request; }
-        public PermissionRequest Request { get; }
+        public PermissionScope(PermissionRequest request) { }
         public void Dispose() { }
     }
 
@@ -104,7 +97,7 @@ namespace PrilaDex.Tools
     /// <summary>Static list filters per document type, kept in memory.</summary>
     public static partial class UserFilterService
     {
-        public static readonly Dictionary<Guid, Dictionary<Guid, IListedDetailedElementFeatureFilterSet>> StaticFilters = new Dictionary<Guid, Dictionary<Guid, IListedDetailedElementFeatureFilterSet>>();
+        private static readonly Dictionary<Guid, Dictionary<Guid, IListedDetailedElementFeatureFilterSet>> StaticFilters = new Dictionary<Guid, Dictionary<Guid, IListedDetailedElementFeatureFilterSet>>();
 
         public static IResult SetStaticFilters(Dictionary<Guid, IListedDetailedElementFeatureFilterSet> filters, Guid documentTypeGuid)
         {

@@ -115,14 +115,6 @@ namespace Symfonia.Common.Users
             return result;
         }
 
-        public static IResult LogOff()
-        {
-            var result = new CResult("FLoginService.LogOff");
-            if (UserLoggedOff != null) foreach (ResultEventHandler<EventArgs> h in UserLoggedOff.GetInvocationList()) result.Check(h(null, EventArgs.Empty));
-            CurrentUserId = null;
-            return result;
-        }
-
         public static bool IsAnyUserLoggedIn() => CurrentUserId != null;
 
         public static IResult GetCurrentUserId(out IIdentifier userId)

@@ -32,7 +32,8 @@ namespace PrilaDex.Documents
         public List<ILinkedDocument> LinkedDocuments { get; } = new List<ILinkedDocument>();
         public List<Attachment> Attachments { get; } = new List<Attachment>();
         public List<IDocumentSubject> Subjects { get; } = new List<IDocumentSubject>();
-        public bool IsCompleted { get; private set; } = true;
+        /// <summary>A document of the in-memory repository is always read whole.</summary>
+        public bool IsCompleted => true;
 
         public IDocumentsType DocumentsType
         {
@@ -44,7 +45,7 @@ namespace PrilaDex.Documents
             }
         }
 
-        public void Complete() { IsCompleted = true; }
+        public void Complete() { }
 
         public object GetClassifiableDocumentAttributeValue(Guid dimensionGuid, Guid clasificationGuid)
         {

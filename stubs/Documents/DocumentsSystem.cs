@@ -119,11 +119,11 @@ namespace PrilaDex.DocumentsSystem.Services
         }
     }
 
-    /// <summary>Save-permission hooks the module registers; kept for the host to call.</summary>
+    /// <summary>Save-permission hooks the module registers, kept in memory.</summary>
     public static partial class DocumentsSystemManager
     {
-        public static readonly Dictionary<string, List<string>> SaveDocumentPermissionOverrides = new Dictionary<string, List<string>>();
-        public static readonly List<Func<Guid, string>> SaveDocumentPermissionCheckByDocumentTypeHandlers = new List<Func<Guid, string>>();
+        private static readonly Dictionary<string, List<string>> SaveDocumentPermissionOverrides = new Dictionary<string, List<string>>();
+        private static readonly List<Func<Guid, string>> SaveDocumentPermissionCheckByDocumentTypeHandlers = new List<Func<Guid, string>>();
 
         public static void RegisterSaveDocumentPermissionOverride(string permission, List<string> overridingPermissions)
         {

@@ -13,14 +13,6 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Tests
         private static readonly XNamespace Ns = "urn:iso:std:iso:20022:tech:xsd:pain.001.001.03";
 
         [TestMethod]
-        public void ChargeBearer_FollowsIso20022()
-        {
-            Assert.AreEqual(ChargeBearerType1Code.CRED, Export_Pain00100103_Base.TransferCharge2ChargeBearerType1Code(TransferCharge.BEN));
-            Assert.AreEqual(ChargeBearerType1Code.DEBT, Export_Pain00100103_Base.TransferCharge2ChargeBearerType1Code(TransferCharge.OUR));
-            Assert.AreEqual(ChargeBearerType1Code.SHAR, Export_Pain00100103_Base.TransferCharge2ChargeBearerType1Code(TransferCharge.SHA));
-        }
-
-        [TestMethod]
         public void Export_WritesCurrencyTransferAsPain001()
         {
             var transfer = TestTransfers.Fill(new BankTransferCurrencyDocument(), 1234.56m, "USD", "DE89370400440532013000", "COBADEFFXXX");

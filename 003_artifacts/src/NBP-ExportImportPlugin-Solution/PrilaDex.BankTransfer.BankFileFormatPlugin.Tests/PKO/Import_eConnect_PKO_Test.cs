@@ -26,8 +26,8 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.PKO.Tests
         [TestMethod]
         public void ImportDocumentsFromBankFile_ReadsOneStatementWithOperations()
         {
-            string file = Row("2020-01-02", "150,00", "Faktura 1/2020", "27 1140 2004 0000 3002 0135 5387", "OP1", "Jan Kowalski", "0,00", "100,00") + "\r\n"
-                        + Row("2020-01-03", "-50,00", "Oplata", "", "OP2", "", "0,00", "100,00") + "\r\n";
+            string file = Row("2020-01-02", "150,00", "Faktura 1/2020", "27 1140 2004 0000 3002 0135 5387", "OP1", "Jan Kowalski", "1000,00", "1100,00") + "\r\n"
+                        + Row("2020-01-03", "-50,00", "Oplata", "", "OP2", "", "1000,00", "1100,00") + "\r\n";
 
             ICollection<BankStatementDocument> statements;
             ICollection<BankIntraDayDocument> intraDays;
@@ -37,7 +37,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.PKO.Tests
             Assert.IsTrue(result.Success, string.Join("\n", result.GetErrors(true).Select(e => e.Message)));
             var statement = statements.Single();
             Assert.AreEqual("61109010140000071219812874", statement.Header.AccountNumber);
-            Assert.AreEqual(100.00m, statement.Footer.CloseBalance.Balance);
+            Assert.AreEqual(1100.00m, statement.Footer.CloseBalance.Balance, "the opening balance and the operations");
             var operations = statement.BankOperations.ToList();
             Assert.AreEqual(2, operations.Count);
             Assert.AreEqual(150.00m, operations[0].Amount);

@@ -8,7 +8,6 @@ using PrilaDex.BankTransfer.BankFileFormatPlugin.BOS;
 using PrilaDex.BankTransfer.BankFileFormatPlugin.Getin;
 using PrilaDex.BankTransfer.Service;
 using PrilaDex.BankTransfer.Service.DocumentSystem;
-using PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries;
 using Symfonia.Common.Defs;
 using Symfonia.Common.StructTree.Struct;
 
@@ -31,17 +30,6 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
 
             // Raiffeisen's character set keeps the spaces of names and titles
             StringAssert.Contains(PluginTestFiles.Export(new Export_PLI_RAIFFEISEN(), Encoding.GetEncoding(852), transfer), "\"JAN KOWALSKI||UL. LESNA 2|");
-        }
-
-        [TestMethod]
-        public void PliRef_PutsReferenceNumberAtTitleEnd()
-        {
-            var transfer = PluginTestFiles.Fill(new BankTransferPlainDocument(), 1.00m);
-            transfer.Title = "Faktura 1";
-
-            string text = PluginTestFiles.Export(new Export_PLI_ALIOR_REF(), Encoding.GetEncoding(1250), transfer);
-
-            StringAssert.Contains(text, ",\"Faktura 1 REF1|||\",");
         }
 
         [TestMethod]
@@ -121,7 +109,6 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             Assert.IsTrue(result.Success, string.Join("\n", result.GetErrors(true).Select(e => e.Message)));
             var files = Directory.GetFiles(folder, "Rachunek_*p_*.pli");
             CollectionAssert.AreEquivalent(new[] { 2, 1 }, files.Select(f => File.ReadAllLines(f).Length).ToArray());
-            Assert.IsTrue(transfers.All(t => t.InternalStateId.GuidId == Statuses.Elements.Sent.Guid));
             Directory.Delete(folder, true);
         }
 

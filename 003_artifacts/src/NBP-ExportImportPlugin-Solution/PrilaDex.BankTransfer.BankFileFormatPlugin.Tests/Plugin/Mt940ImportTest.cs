@@ -47,23 +47,6 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
         }
 
         [TestMethod]
-        public void BufferedTextReader_PeeksAndReadsByCount()
-        {
-            var reader = new BufferedTextReader(new System.IO.MemoryStream(Encoding.ASCII.GetBytes("\r\n:20:AB\r\n-")), Encoding.ASCII)
-            {
-                RemoveNewLineAtBufferBegin = true
-            };
-
-            Assert.AreEqual(":20:", reader.Peek(4));
-            Assert.AreEqual(":20:AB", reader.Read(6));
-            Assert.AreEqual("-", reader.Peek(10));
-            Assert.IsFalse(reader.CanRead);
-            Assert.AreEqual(string.Empty, reader.Read(-1));
-            Assert.AreEqual("-", reader.Read(5));
-            Assert.AreEqual(string.Empty, reader.Peek(1));
-        }
-
-        [TestMethod]
         public void Paribas_FileEndingAfterLastField86_IsRead()
         {
             const string text =

@@ -149,6 +149,10 @@ namespace PrilaDex.BankTransfer.Service.Tests
             var first = TransferTestData.Saved(TransferTestData.Plain("05102010260000000000000911", 123.45m));
             var second = TransferTestData.Plain("05102010260000000000000911", 10m);
             second.Recipient.Name = "Zakład Łódź";
+            second.VatTransfer = true;
+            second.VatTransferAmount = 2.30m;
+            second.VatTransferNIP = "1234563218";
+            second.VatTransferInvoiceNumber = "FV 1/2024";
             TransferTestData.Saved(second);
 
             bool background = false;
@@ -166,6 +170,8 @@ namespace PrilaDex.BankTransfer.Service.Tests
             var transactions = XDocument.Parse(text).Descendants(ns + "CdtTrfTxInf").ToList();
             Assert.AreEqual(2, transactions.Count);
             Assert.AreEqual("123.45", (string)transactions[0].Descendants(ns + "InstdAmt").Single());
+            // split payment: the VAT sections before the title
+            StringAssert.StartsWith(string.Concat(transactions[1].Descendants(ns + "Ustrd").Select(u => u.Value)), "/VAT/2,30/IDC/1234563218/INV/FV 1/2024/TXT/Faktura 10");
             Assert.IsTrue(FBankTransfer.GetBankTransfer(first.Id, out first).Success);
             Assert.AreEqual(first.ReferenceNumber, (string)transactions[0].Descendants(ns + "EndToEndId").Single());
             Assert.AreEqual("PL05102010260000000000000911", (string)XDocument.Parse(text).Descendants(ns + "DbtrAcct").Single().Descendants(ns + "IBAN").Single());

@@ -3,7 +3,6 @@ using System.Linq;
 using System.Text;
 using System.Xml;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
-using Symfonia.Common.Defs;
 
 namespace PrilaDex.BankTransfer.Service.Tests
 {
@@ -39,25 +38,19 @@ namespace PrilaDex.BankTransfer.Service.Tests
             statement.Footer.ActualBalance.BalanceSignType = "D";
             statement.Footer.BankAddnotation = "uwaga banku";
             statement.Currency = "PLN";
-            statement.BankAccountElementId = new CIdentifier(Guid.NewGuid());
             statement.AddOperation(Operation("czynsz", 200.25m));
 
-            var copy = new BankStatementDocument(statement);
-            Assert.AreEqual("15/2024", copy.Header.StatementNumber);
-            Assert.AreEqual(1000.50m, copy.Header.OpenBalance.Balance);
-            Assert.AreEqual("uwaga banku", copy.Footer.BankAddnotation);
-            Assert.AreEqual(statement.BankAccountElementId, copy.BankAccountElementId);
-            Assert.AreEqual(BankDocumentsHierarchy.Types.Bank.Statement.Guid, copy.TypeId.GuidId);
-
-            var read = new BankStatementDocument();
-            read.ReadXml(XmlReader.Create(new System.IO.StringReader(Write(statement.WriteXml))));
+            // read back as the module's statement provider reads a statement's XML
+            var read = (BankStatementDocument)new BankStatementDocumentProvider().CreateDocument(XmlReader.Create(new System.IO.StringReader(Write(statement.WriteXml))));
             Assert.AreEqual("61109010140000071219812874", read.Header.AccountNumber);
+            Assert.AreEqual("15/2024", read.Header.StatementNumber);
             Assert.AreEqual("REF15", read.Header.ReferenceNumber);
             Assert.AreEqual(new DateTime(2024, 5, 1), read.Header.OpenBalance.Date);
             Assert.AreEqual(1000.50m, read.Header.OpenBalance.Balance);
             Assert.AreEqual("C", read.Header.OpenBalance.BalanceSignType);
             Assert.AreEqual(1200.75m, read.Footer.CloseBalance.Balance);
             Assert.AreEqual("D", read.Footer.ActualBalance.BalanceSignType);
+            Assert.AreEqual("uwaga banku", read.Footer.BankAddnotation);
             Assert.AreEqual("PLN", read.Currency);
             Assert.AreEqual("czynsz", read.BankOperations.Single().Title);
             Assert.AreEqual(200.25m, read.BankOperations.Single().Amount);

@@ -17,13 +17,18 @@ namespace PrilaDex.BankTransfer.Service.Tests
         {
             ICollection<IBankFormat> formats;
             Assert.IsTrue(FBankFormatPlugin.GetBankFormats(out formats).Success);
-            var assemblies = formats.Select(f => f.GetType().Assembly.GetName().Name).Distinct().ToList();
-            CollectionAssert.IsSubsetOf(new[] { "PrilaDex.BankTransfer.BankFileFormatPlugin", "PrilaDex.BankTransfer.BankFileFormatPlugin.Beta" }, assemblies);
             Assert.AreEqual(formats.Count, formats.Select(f => f.Id.GuidId).Distinct().Count());
 
+            // every format of both plugins listed: 002 (13 statement, 17 transfer), Beta (17 statement, 20 transfer)
             ICollection<IBankStatementsReceiveFormat> statementFormats;
             Assert.IsTrue(FBankFormatPlugin.GetBankFormats(out statementFormats).Success);
-            Assert.IsTrue(statementFormats.Count > 0 && statementFormats.Count < formats.Count);
+            ICollection<IBankTransfersSendFormat> transferFormats;
+            Assert.IsTrue(FBankFormatPlugin.GetBankFormats(out transferFormats).Success);
+            Func<IEnumerable<IBankFormat>, string, int> count = (listed, plugin) => listed.Count(f => f.GetType().Assembly.GetName().Name == plugin);
+            Assert.AreEqual(13, count(statementFormats, "PrilaDex.BankTransfer.BankFileFormatPlugin"));
+            Assert.AreEqual(17, count(transferFormats, "PrilaDex.BankTransfer.BankFileFormatPlugin"));
+            Assert.AreEqual(17, count(statementFormats, "PrilaDex.BankTransfer.BankFileFormatPlugin.Beta"));
+            Assert.AreEqual(20, count(transferFormats, "PrilaDex.BankTransfer.BankFileFormatPlugin.Beta"));
 
             IBankTransfersSendFormat transferFormat;
             Assert.IsTrue(FBankFormatPlugin.GetBankFormat(out transferFormat, new CIdentifier(AliorPli)).Success);

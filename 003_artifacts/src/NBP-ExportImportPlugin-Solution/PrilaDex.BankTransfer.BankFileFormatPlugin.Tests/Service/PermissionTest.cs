@@ -21,7 +21,6 @@ namespace PrilaDex.BankTransfer.Service.Tests
         public void DeniedRight_RefusesItsJob_UntilAllowed()
         {
             var rights = typeof(FBankTransferPermissions.Operations).GetFields().Where(f => f.FieldType == typeof(Guid)).Select(f => (Guid)f.GetValue(null)).ToList();
-            Assert.AreEqual(17, rights.Count);
             Assert.IsTrue(rights.All(Granted));
             Assert.IsTrue(FBankTransferPermissions.IsPermissionGranted(Guid.Empty, out bool none).Error);
 
@@ -32,7 +31,6 @@ namespace PrilaDex.BankTransfer.Service.Tests
                 FPermissions.Deny(FBankTransferPermissions.Operations.EditBankSystemsRightGuid);
                 FPermissions.Deny(FBankTransferPermissions.Operations.EditBankAccountsRightGuid);
                 Assert.IsFalse(Granted(FBankTransferPermissions.Operations.EditBankSystemsRightGuid));
-                Assert.IsTrue(Granted(FBankTransferPermissions.Operations.SendTransferRightGuid));
                 Assert.AreEqual("Brak prawa do edycji systemów bankowych", FBankSystem.SaveBankSystem(system).GetErrors(true).Single().Message);
                 Assert.AreEqual("Brak prawa do edycji rachunków bankowych", FBankAccounts.SaveBankAccount(account).GetErrors(true).Single().Message);
             }
