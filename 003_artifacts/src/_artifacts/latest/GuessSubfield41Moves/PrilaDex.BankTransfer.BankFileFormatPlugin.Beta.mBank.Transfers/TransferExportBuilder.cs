@@ -31,7 +31,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.mBank.Transfers
       // order is important
       List<string> record = new List<string>();
       record.Add(WriteNumericField(TransferType));
-      record.Add(WriteNumericField(string.Format("{0:yyyyMMdd}", document.AccountingDate))); // RRRRMMDD YYYMMDD
+      record.Add(WriteNumericField(string.Format("{0:yyyyMMdd}", document.RealizationDate))); // RRRRMMDD YYYMMDD
       record.Add(WriteNumericField(document.Amount));
       record.Add(WriteNumericField(FBankingInfos.RemoveIBANCountryCode(document.Principal.Account).SubstringSafe(2, 8)));
       record.Add(WriteNumericField(0));
