@@ -348,7 +348,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.CreditAgricole
         public string[] GetAddressLines(BankTransferDocument.Subject subject)
         {
 
-            string[] addres = new string[] { GetValidChars(subject.Street).Trim(), GetValidChars($"{subject.PostCode} {subject.Place}").Trim() };
+            string[] addres = new string[] { GetValidChars(subject.Street ?? "").Trim(), GetValidChars($"{subject.PostCode} {subject.Place}").Trim() };
 
             if (addres[0].Length > 35 || addres[1].Length > 35)
             {

@@ -19,6 +19,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Tests
             tax.PrincipalIdentifier = "1234563218";
             tax.PeriodType.PeriodValue = "20M01";
             tax.FormSymbol = "VAT7";
+            tax.Recipient.Street = null;
 
             string[] lines = TestTransfers.Export(new Export_CSV_CreditAgricole(), Encoding.GetEncoding(1250), transfer, tax)
                 .Split(new[] { "\r\n" }, StringSplitOptions.None);
