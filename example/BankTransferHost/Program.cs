@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using PrilaDex.Automation.Service;
 using PrilaDex.BankTransfer.Service;
 using Symfonia.Authorization.Application.Interfaces;
 using Symfonia.Common.DAL;
@@ -51,6 +52,7 @@ namespace BankTransferHost
                     Console.WriteLine("nieznane polecenie '" + words[0] + "' (help: lista poleceń)");
                     continue;
                 }
+                int tasks = AutomationService.TaskResults.Count;
                 try
                 {
                     command(words.Skip(1).ToArray());
@@ -59,6 +61,8 @@ namespace BankTransferHost
                 {
                     Console.WriteLine("błąd: " + ex.Message);
                 }
+                // the automation tasks the command registered, each with its own result (the ERP's task list)
+                foreach (var task in AutomationService.TaskResults.Skip(tasks)) Print("zadanie '" + task.FinishedOperationDescription + "'", task);
             }
             Print("deinicjalizacja", BankTransferModule.Deinitialize());
             return 0;

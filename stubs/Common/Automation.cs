@@ -1,6 +1,7 @@
-// Stand-in for the ERP host: automation (task types, executors, tasks run at once in the calling process).
+// Stand-in for the ERP host: automation (task types, executors, tasks run at once in the calling process, their results kept).
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Symfonia.Common.Defs;
 
 namespace PrilaDex.Automation
@@ -70,7 +71,15 @@ namespace PrilaDex.Automation.Service
             return result;
         }
 
-        /// <summary>Runs the task now; the executor's failure is the result's error, its end info a user info.</summary>
+        private static readonly List<IResult> taskResults = new List<IResult>();
+
+        /// <summary>What each task run so far ended with, oldest first, as the ERP's task list shows it.</summary>
+        public static IList<IResult> TaskResults { get { lock (taskResults) return taskResults.ToList(); } }
+
+        /// <summary>
+        /// Registers the task and runs it at once, on its own: its failure (or its end info) is the task's result
+        /// in TaskResults, not the registration's.
+        /// </summary>
         public static IResult RegisterTask(Guid typeId, Guid executorId, object data)
         {
             ExecutorBase executor;
@@ -78,22 +87,24 @@ namespace PrilaDex.Automation.Service
             {
                 executor = typeExecutors.TryGetValue(typeId, out var set) && set.Contains(executorId) ? executors[executorId] : null;
             }
-            var result = new CResult(executor != null ? executor.StartInfo : "AutomationService.RegisterTask");
+            var result = new CResult("AutomationService.RegisterTask");
             if (executor == null)
             {
                 result.Add(new SCTException(SCTUtility.FormatString("Wykonawca {0} nie jest przypisany do typu zadania {1}", executorId, typeId)));
                 return result;
             }
+            var task = new CResult(executor.StartInfo);
             try
             {
                 // on a worker thread, as the ERP's task service runs tasks (never on the caller's UI thread); the caller waits
                 System.Threading.Tasks.Task.Run(() => executor.Run(data)).GetAwaiter().GetResult();
-                if (!string.IsNullOrEmpty(executor.EndInfo)) result.AddInfo(executor.EndInfo);
+                if (!string.IsNullOrEmpty(executor.EndInfo)) task.AddInfo(executor.EndInfo);
             }
             catch (Exception ex)
             {
-                result.Add(ex);
+                task.Add(ex);
             }
+            lock (taskResults) taskResults.Add(task);
             return result;
         }
     }

@@ -200,15 +200,44 @@ namespace Symfonia.Common.Defs
         }
     }
 
-    /// <summary>A transaction scope: nothing to commit in memory; keeps the current scope.</summary>
+    /// <summary>
+    /// A transaction scope over the stand-in's in-memory data: changes are journalled, and undone when the
+    /// outermost scope ends unless it and every scope nested in it were completed.
+    /// </summary>
     public partial class TransScope : IDisposable
     {
         [ThreadStatic] private static TransScope current;
         private readonly TransScope outer;
-        public TransScope() { outer = current; current = this; }
+        private readonly bool savepoint;
+        private readonly List<Action> undo;
+        private bool completed, doomed;
+
+        public TransScope() : this(false) { }
+
+        /// <summary>A savepoint: undone alone when not completed, joined to the outer transaction when completed.</summary>
+        internal TransScope(bool savepoint)
+        {
+            outer = current;
+            this.savepoint = savepoint;
+            undo = outer == null || savepoint ? new List<Action>() : outer.undo;
+            current = this;
+        }
+
         public static TransScope Current => current;
-        public void Complete() { }
-        public void Dispose() { if (current == this) current = outer; }
+        public void Complete() { completed = true; }
+
+        /// <summary>Remembers how to undo a change made in the current transaction (none: the change stands).</summary>
+        internal static void Journal(Action undoChange) { current?.undo.Add(undoChange); }
+
+        public void Dispose()
+        {
+            if (current != this) return;
+            current = outer;
+            bool failed = doomed || !completed;
+            if (outer != null && !savepoint) { if (failed) outer.doomed = true; return; }
+            if (!failed) { outer?.undo.AddRange(undo); return; }
+            for (int i = undo.Count - 1; i >= 0; i--) undo[i]();
+        }
     }
 
     public enum MessengerButtons { OK, OKCancel, YesNo }

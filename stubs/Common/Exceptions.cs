@@ -56,17 +56,21 @@ namespace Symfonia.Common.Defs
         public CParamValidator(string name, object value) { Name = name; Value = value; }
         public CParamValidator(string name, object value, bool isValid) : this(name, value) { IsEmpty = !isValid; }
         public CParamValidator(string name, object value, params object[] emptyValues) : this(name, value) { EmptyValues = emptyValues ?? new object[0]; }
-        public bool Invalid => Value == null || IsEmpty || EmptyValues.Any(e => e != null && Equals(Value, e));
+        /// <summary>Null, one of EmptyValues, or an empty string, Guid or identifier that the caller's condition refused.</summary>
+        public bool Empty => Value == null || EmptyValues.Any(e => e != null && Equals(Value, e))
+            || (IsEmpty && (Equals(Value, string.Empty) || Equals(Value, Guid.Empty) || (Value is IIdentifier id && CIdentifier.IsNullOrEmpty(id))));
+        public bool Invalid => Empty || IsEmpty;
     }
 
     public static class SCTParamsValidator
     {
-        /// <summary>A result named after the operation, with an error for each parameter that is null.</summary>
+        /// <summary>A result named after the operation, with an error for each parameter that is empty or fails the caller's condition.</summary>
         public static CResult Validate(string operationDescription, params CParamValidator[] parameters)
         {
             var result = new CResult(operationDescription);
             foreach (var p in parameters ?? new CParamValidator[0])
-                if (p.Invalid) result.Add(new ArgumentNullException(p.Name, SCTUtility.FormatString("Parametr '{0}' nie może być pusty", p.Name)));
+                if (p.Empty) result.Add(new ArgumentNullException(p.Name, SCTUtility.FormatString("Parametr '{0}' nie może być pusty", p.Name)));
+                else if (p.Invalid) result.Add(new ArgumentException(SCTUtility.FormatString("Parametr '{0}' ma nieprawidłową wartość '{1}'", p.Name, p.Value), p.Name));
             return result;
         }
     }

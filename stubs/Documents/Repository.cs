@@ -175,9 +175,19 @@ namespace PrilaDex.Documents.Services
             }
         }
 
+        /// <summary>Keeps the stored copy (or its absence) so that the current transaction can bring it back.</summary>
+        private static void Journal(Guid key)
+        {
+            DBDocument before;
+            lock (store) before = store.TryGetValue(key, out var d) ? new DBDocument(d) : null;
+            TransScope.Journal(() => { lock (store) { if (before == null) store.Remove(key); else store[key] = before; } });
+        }
+
+        /// <summary>A save is whole or nothing: when a handler fails, the store is left as it was before it.</summary>
         public static IResult SaveDocument(IDocument document)
         {
             var result = new CResult("FDocuments.SaveDocument");
+            using (var savepoint = new TransScope(true))
             try
             {
                 if (document.Id == null) document.Id = new CIdentifier();
@@ -194,11 +204,13 @@ namespace PrilaDex.Documents.Services
                     result.Add(new SCTException(changing.CancelReason ?? "Zapis dokumentu został przerwany"));
                     return result;
                 }
+                Journal(document.Id.GuidId);
                 lock (store) store[document.Id.GuidId] = new DBDocument(document);
 
                 if (DocumentsChangedSynchronous != null)
                     foreach (ResultEventHandler<ElementsChangedEventArgs<IDocument>> handler in DocumentsChangedSynchronous.GetInvocationList())
                         result.Check(handler(null, new ElementsChangedEventArgs<IDocument>(new[] { document }, changeType)));
+                if (result.Success) savepoint.Complete();
             }
             catch (Exception ex)
             {
@@ -263,6 +275,7 @@ namespace PrilaDex.Documents.Services
                     result.Add(new SCTException(deleting.CancelReason ?? "Usunięcie dokumentów zostało przerwane"));
                     return result;
                 }
+                foreach (var d in docs) Journal(d.Id.GuidId);
                 lock (store) foreach (var d in docs) store.Remove(d.Id.GuidId);
             }
             catch (Exception ex)
@@ -285,7 +298,11 @@ namespace PrilaDex.Documents.Services
             var result = new CResult("FDocuments.AddDocumentsLinksSlim");
             var stored = Find(documentId);
             if (stored == null) result.Add(new SCTException(SCTUtility.FormatString("Dokument o identyfikatorze {0} nie istnieje", documentId)));
-            else lock (store) foreach (var id in linkedIds) stored.AddLinkedDocument(new LinkedDocument(id, linkTypeId));
+            else
+            {
+                Journal(stored.Id.GuidId);
+                lock (store) foreach (var id in linkedIds) stored.AddLinkedDocument(new LinkedDocument(id, linkTypeId));
+            }
             return result;
         }
 
@@ -303,7 +320,11 @@ namespace PrilaDex.Documents.Services
             var result = new CResult("FDocuments.SetDocumentFeatureSlim");
             var stored = Find(documentId);
             if (stored == null) result.Add(new SCTException(SCTUtility.FormatString("Dokument o identyfikatorze {0} nie istnieje", documentId)));
-            else lock (store) stored.SetFeature(dimensionId.GuidId, value);
+            else
+            {
+                Journal(stored.Id.GuidId);
+                lock (store) stored.SetFeature(dimensionId.GuidId, value);
+            }
             return result;
         }
 

@@ -100,13 +100,17 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.IsTrue(FBankStatement.SaveIntraDay(intraday).Success);
             Assert.AreEqual(Guid.Empty, Operation(beforeSending.Id).TransferGuid, "a transfer not sent yet is not linked");
 
+            var refused = FBankOperations.LinkTransferWithOperationByHand(Operation(noReference.Id), toSend);
+            StringAssert.Contains(TransferTestData.Errors(refused), "Parametr 'InternalStateId' ma nieprawidłową wartość");
+            Assert.AreEqual(Guid.Empty, Operation(noReference.Id).TransferGuid, "a refused link leaves nothing");
             var linked = FBankOperations.LinkTransferWithOperationByHand(Operation(noReference.Id), byHand);
             Assert.IsTrue(linked.Success, linked.ToString());
             AssertLinked(noReference, byHand);
+            StringAssert.Contains(TransferTestData.Errors(FBankOperations.LinkTransferWithOperationByHand(Operation(noReference.Id), byHand)), "Parametr 'TransferGuid' ma nieprawidłową wartość");
 
             var byTask = Sent(toSend);
             Assert.AreEqual(beforeSending.ClientReference, byTask.ReferenceNumber);
-            var task = LinkTransferWithOperationExecutor.RegisterTask(new[] { beforeSending.Id }.ToList());
+            var task = TransferTestData.Tasks(() => LinkTransferWithOperationExecutor.RegisterTask(new[] { beforeSending.Id }.ToList()));
             Assert.IsTrue(task.Success, task.ToString());
             AssertLinked(beforeSending, byTask);
 
@@ -139,7 +143,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             string statementFile = Path.Combine(account.StatementsFolder, "l2.sta");
             File.WriteAllText(statementFile, StatementTestData.Mt940(AccountNo, "00002/001", DateTime.Today, "49,00", "D", "FAKTURA 49 " + reference)
                 .Replace("35114020040000300201356601", RecipientNo), Encoding.GetEncoding(852));
-            var received = ReceiveStatementExecutor.RegisterTask(account, new ReceiveStatementDocumentFilesParameters(new FileInfo(statementFile), new FileInfo[0], account, true));
+            var received = TransferTestData.Tasks(() => ReceiveStatementExecutor.RegisterTask(account, new ReceiveStatementDocumentFilesParameters(new FileInfo(statementFile), new FileInfo[0], account, true)));
 
             Assert.IsTrue(received.Success, received.ToString());
             var operation = StatementTestData.Operations(StatementTestData.Statements(AccountNo).Single(s => s.Header.StatementNumber == "00002/001")).Single();

@@ -156,7 +156,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             TransferTestData.Saved(second);
 
             bool background = false;
-            var result = FBankTransfer.SendBankTransfers(new[] { first.Id, second.Id }, ref background);
+            var result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { first.Id, second.Id }, ref background));
 
             Assert.IsTrue(result.Success, result.ToString());
             Assert.IsTrue(background);
@@ -193,14 +193,17 @@ namespace PrilaDex.BankTransfer.Service.Tests
                 {
                     BankService.BankService.Instance.BaseApiUrl = busy.Url;
                     // 503 three times: the whole send stops after the first packet
-                    var result = FBankTransfer.SendBankTransfers(new[] { a.Id, b.Id }, ref background);
+                    var result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { a.Id, b.Id }, ref background));
                     var errors = TransferTestData.Errors(result);
                     StringAssert.Contains(errors, "Serwis Bankowy: Błąd HTTP: ServiceUnavailable (HTTP 503), liczba prób: 3. Szczegóły: Service Unavailable");
                     StringAssert.Contains(errors, "Przerwano wysyłanie - pozostałe przelewy (1) nie zostały wysłane.");
                     Assert.AreEqual(0, Directory.GetFiles(folder).Length, string.Join(", ", Directory.GetFiles(folder)) + errors);
+                    BankTransferDocument unsent;
+                    Assert.IsTrue(FBankTransfer.GetBankTransfer(a.Id, out unsent).Success);
+                    Assert.AreEqual(BankDocumentsHierarchy.Dictionaries.Statuses.Elements.ToSend.Guid, unsent.InternalStateId.GuidId, "the failed send is undone");
 
                     // 503 once, then converted
-                    result = FBankTransfer.SendBankTransfers(new[] { b.Id }, ref background);
+                    result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { b.Id }, ref background));
                     Assert.IsTrue(result.Success, result.ToString());
                     Assert.AreEqual(1, Directory.GetFiles(folder).Length);
                 }
@@ -210,7 +213,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
                 {
                     BankService.BankService.Instance.BaseApiUrl = dropped.Url;
                     // 422 (the bank no longer served): not retried, the next packet still goes
-                    var result = FBankTransfer.SendBankTransfers(new[] { c.Id, d.Id }, ref background);
+                    var result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { c.Id, d.Id }, ref background));
                     var errors = TransferTestData.Errors(result);
                     StringAssert.Contains(errors, "Serwis Bankowy: Nieprzetwarzalne dane: Nieobsługiwany format banku (HTTP 422), liczba prób: 1. Szczegóły: Unsupported bank format; Bank 'pkobp'");
                     Assert.AreEqual(2, System.Text.RegularExpressions.Regex.Matches(errors, @"Nie udało się wysłać paczki przelewów nr \d+").Cast<System.Text.RegularExpressions.Match>().Select(m => m.Value).Distinct().Count(), errors);

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Windows.Forms;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using PrilaDex.BankTransfer.BankFileFormatPlugin;
 using PrilaDex.BankTransfer.Service.Automation;
@@ -33,7 +34,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             File.WriteAllText(file, StatementTestData.Mt940(AccountNo, "00001/001", DateTime.Today, "150,00", "C", "Faktura 1"), Encoding.GetEncoding(852));
             File.WriteAllText(pdf, "%PDF-1.4");
 
-            var received = ReceiveStatementExecutor.RegisterTask(account, new ReceiveStatementDocumentFilesParameters(new FileInfo(file), new[] { new FileInfo(pdf) }, account, true));
+            var received = TransferTestData.Tasks(() => ReceiveStatementExecutor.RegisterTask(account, new ReceiveStatementDocumentFilesParameters(new FileInfo(file), new[] { new FileInfo(pdf) }, account, true)));
 
             Assert.IsTrue(received.Success, received.ToString());
             var statement = StatementTestData.Statements(AccountNo).Single(s => s.Header.StatementNumber == "00001/001");
@@ -47,6 +48,23 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.IsFalse(saved.Error, saved.ToString());
             Assert.IsTrue(saved.GetWarnings(true).Any(w => w.Message.Contains("Rachunek VAT")));
             Assert.IsFalse(StatementTestData.Statements(VatAccountNo).Any());
+        }
+
+        [TestMethod]
+        public void ReceiveFromBank_TwoFilesPicked_EachTaskOnItsOwn()
+        {
+            var account = StatementTestData.Account(AccountNo, "Wyciągi");
+            string known = Path.Combine(account.StatementsFolder, "r1.sta"), fresh = Path.Combine(account.StatementsFolder, "r2.sta");
+            File.WriteAllText(known, StatementTestData.Mt940(AccountNo, "00011/001", DateTime.Today, "11,00", "C", "Faktura 11"), Encoding.GetEncoding(852));
+            File.WriteAllText(fresh, StatementTestData.Mt940(AccountNo, "00012/001", DateTime.Today, "12,00", "C", "Faktura 12"), Encoding.GetEncoding(852));
+            Assert.IsTrue(TransferTestData.Tasks(() => ReceiveStatementExecutor.RegisterTask(account, new ReceiveStatementDocumentFilesParameters(new FileInfo(known), new FileInfo[0], account, true))).Success);
+
+            IResult received = null;
+            var tasks = TransferTestData.Tasks(() => received = StatementTestData.FilesPicked(() => FBankStatement.ReceiveStatementsOrIntradaysFromBank(new[] { account }, true), known, fresh));
+
+            Assert.AreEqual(2, ((CResult)received).Values["TasksCounter"]);
+            StringAssert.Contains(TransferTestData.Errors(tasks), "Wyciąg o numerze '00011/001'");
+            Assert.AreEqual(1, StatementTestData.Statements(AccountNo).Count(s => s.Header.StatementNumber == "00012/001"));
         }
 
         [TestMethod]
@@ -126,6 +144,24 @@ namespace PrilaDex.BankTransfer.Service.Tests
     {
         public static readonly Guid ParibasRefImport = new Guid("{2F2C92BC-96D2-462c-8846-770856BF6DB2}");
         public static readonly Guid BgzRefExport = new Guid("{6626cfbb-c652-4a23-aa78-45e9b644df81}");
+
+        /// <summary>The call's file dialog answered with the files, as a user picks them: typed into its file name box, then Open.</summary>
+        public static IResult FilesPicked(Func<IResult> call, params string[] files)
+        {
+            EventHandler idle = (sender, e) =>
+            {
+                foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
+                {
+                    var name = form.Controls.OfType<ComboBox>().FirstOrDefault(c => c.DropDownStyle == ComboBoxStyle.DropDown);
+                    if (name == null || form.AcceptButton == null) continue;
+                    name.Text = string.Join(" ", files.Select(f => "\"" + f + "\""));
+                    form.AcceptButton.PerformClick();
+                }
+            };
+            Application.Idle += idle;
+            try { return call(); }
+            finally { Application.Idle -= idle; }
+        }
 
         public static string Folder()
         {

@@ -70,6 +70,29 @@ namespace PrilaDex.BankTransfer.Service.Tests
         }
 
         [TestMethod]
+        public void SendBankTransfers_RefusedByTheFormat_LeftToSend_SentWhenMended()
+        {
+            // BGŻ PLI - REF asks for a title
+            var account = StatementTestData.Account("38160014620000000000006605", "Odmowa");
+            var untitled = TransferTestData.Plain("38160014620000000000006605", 34m);
+            untitled.Title = "";
+            var transfer = TransferTestData.Saved(untitled);
+
+            // sent as the task: the format's refusal is the task's result
+            var files = NewFiles(account, () => StringAssert.Contains(TransferTestData.Errors(TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { transfer.Id }))), "Tytuł przelewu nie może być pusty"));
+
+            Assert.AreEqual(0, files.Length);
+            BankTransferDocument read;
+            Assert.IsTrue(FBankTransfer.GetBankTransfer(transfer.Id, out read).Success);
+            Assert.AreEqual(States.ToSend.Guid, read.InternalStateId.GuidId);
+            Assert.AreEqual(transfer.ExportId, read.ExportId, "no package number");
+            ((BankTransferPlainDocument)read).Title = "Faktura 34";
+            TransferTestData.Saved(read);
+            files = NewFiles(account, () => Assert.IsTrue(FBankTransfer.SendBankTransfers(new[] { transfer.Id }).Success));
+            Assert.AreEqual(1, files.Length);
+        }
+
+        [TestMethod]
         public void SendBankTransfers_Background_RunsTheTaskThatWritesTheFile()
         {
             var first = TransferTestData.Account(First);
@@ -78,7 +101,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
             var files = NewFiles(first, () =>
             {
-                var result = FBankTransfer.SendBankTransfers(new[] { transfer.Id }, ref background);
+                var result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { transfer.Id }, ref background));
                 Assert.IsTrue(result.Success, result.ToString());
                 CollectionAssert.Contains(result.GetUsersInfos(true), "Zakończono poprawnie");
             });

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
+using PrilaDex.Automation.Service;
 using PrilaDex.BankTransfer.Service.DocumentSystem;
 using Symfonia.Common.Defs;
 
@@ -53,6 +54,17 @@ namespace PrilaDex.BankTransfer.Service.Tests
         public static string Errors(IResult result)
         {
             return string.Join("\n", result.GetErrors(true).Select(e => e.Message));
+        }
+
+        /// <summary>The call registers automation tasks (its own result must be right); the results of the tasks it ran, together.</summary>
+        public static IResult Tasks(Func<IResult> register)
+        {
+            int before = AutomationService.TaskResults.Count;
+            var registered = register();
+            Assert.IsTrue(registered.Success, registered.ToString());
+            var tasks = new CResult("zadania");
+            foreach (var task in AutomationService.TaskResults.Skip(before)) tasks.Check(task);
+            return tasks;
         }
 
         public static BankTransferDocument Saved(BankTransferDocument transfer)
@@ -132,10 +144,12 @@ namespace PrilaDex.BankTransfer.Service.Tests
                 Assert.IsFalse(exists, c.Item2);
             }
 
-            // an account that is not the company's: only a warning in the checks, then refused when the document security is set
+            // an account that is not the company's: only a warning in the checks, then refused when the document security is set; nothing is kept
             var unknown = TransferTestData.Plain("15109010145000000000000505", 5m);
             StringAssert.Contains(TransferTestData.Errors(FBankTransfer.SaveBankTransfer(unknown)), "Pusty identyfikator elementu rachunku bankowego");
-            FBankTransfer.RemoveBankTransfers(new[] { unknown.Id }); // the stand-in's transaction does not roll back
+            BankTransferDocument kept;
+            FBankTransfer.GetBankTransfer(unknown.Id, out kept);
+            Assert.IsNull(kept);
         }
 
         private static BankTransferPlainDocument Past(BankTransferPlainDocument plain)

@@ -24,7 +24,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
 
         private static string Import(XmlDocument xml)
         {
-            return TransferTestData.Errors(ImportBankTransferExecutor.RegisterTask(new BankTransferDocumentProvider(), xml, "Import przelewu"));
+            return TransferTestData.Errors(TransferTestData.Tasks(() => ImportBankTransferExecutor.RegisterTask(new BankTransferDocumentProvider(), xml, "Import przelewu")));
         }
 
         [TestMethod]
