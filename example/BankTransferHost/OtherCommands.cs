@@ -117,7 +117,8 @@ namespace BankTransferHost
             FBankSystem.GetAllBankSystems(out IList<IBankSystem> systems);
             foreach (var s in systems)
                 lines.Add("system " + s.Name + "  wyciągi: " + s.StatementInFormatId?.GuidId + "  przelewy: " + s.TransferOutFormatId?.GuidId
-                    + string.Concat(s.TransferOutFormatParameters.Where(p => p.PropertyName == "REF").Select(p => "  REF=" + p.Value)));
+                    // a format that is not loaded (e.g. one that an upgrade step converts) has no parameters: printed by its id alone
+                    + string.Concat((s.TransferOutFormatParameters ?? new List<BankSystemParameter>()).Where(p => p.PropertyName == "REF").Select(p => "  REF=" + p.Value)));
             FBankAccounts.GetAllBankAccountsFromDict(out IList<IBankAccount> accounts);
             foreach (var a in accounts)
                 lines.Add("rachunek " + a.AccountNo + " " + a.AccountName + "  system: " + a.BankSystem?.Name);

@@ -39,6 +39,8 @@ namespace BankTransferHost
                 Fill(doc, o);
                 Print(edit ? "stan po edycji" : "stan po utworzeniu",
                     edit ? FBankTransfer.SetBankTransferStateAfterUserEdit(doc) : FBankTransfer.SetBankTransferStateAfterCreate(doc));
+                // the transfer form's check before saving: its warnings are shown, they don't stop the save
+                Print("sprawdzenie przelewu", FBankTransfer.ValidateBankTransfer(doc));
                 if (Print("zapis przelewu", FBankTransfer.SaveBankTransfer(doc)))
                     PrintTransfer(doc);
             };

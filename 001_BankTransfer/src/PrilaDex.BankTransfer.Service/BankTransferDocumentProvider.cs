@@ -71,8 +71,15 @@ namespace PrilaDex.BankTransfer.Service
             return result;
         }
 
-        /// <summary>Tworzy przelew typu wskazanego przez korzeń XML i wczytuje jego dane.</summary>
+        /// <summary>Tworzy przelew typu wskazanego przez korzeń XML i wczytuje jego dane; jak każdy nowy przelew dostaje stan po utworzeniu.</summary>
         public IDocument CreateDocument(XmlDocument transferXml)
+        {
+            BankTransferDocument transfer = Read(transferXml);
+            CResult.Verify(FBankTransfer.SetBankTransferStateAfterCreate(transfer));
+            return transfer;
+        }
+
+        private static BankTransferDocument Read(XmlDocument transferXml)
         {
             string root = "/" + transferXml.DocumentElement.Name;
             if (root == Resource.XPathTransferPlain)

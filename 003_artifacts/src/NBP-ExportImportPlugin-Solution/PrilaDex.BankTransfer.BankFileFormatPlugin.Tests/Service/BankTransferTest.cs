@@ -152,6 +152,20 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.IsNull(kept);
         }
 
+        [TestMethod]
+        public void ValidateBankTransfer_WrongRecipientCheckDigit_WarnsAndTheSaveGoesOn()
+        {
+            TransferTestData.Account(Pln);
+            var transfer = TransferTestData.Plain(Pln, 15m);
+            transfer.Recipient.Account = "55114020044000320203456788";
+
+            var check = FBankTransfer.ValidateBankTransfer(transfer);
+
+            Assert.IsFalse(check.Error, check.ToString());
+            Assert.IsTrue(check.GetWarnings(true).Any(w => w.Message.Contains("Numer rachunku '55114020044000320203456788' nie jest poprawnym numerem NRB")), check.ToString());
+            TransferTestData.Saved(transfer);
+        }
+
         private static BankTransferPlainDocument Past(BankTransferPlainDocument plain)
         {
             plain.RealizationDate = DateTime.Today.AddDays(-1);

@@ -42,6 +42,12 @@ namespace PrilaDex.BankTransfer.Service.Tests
             Assert.AreEqual(51.50m, read.Amount);
             Assert.AreEqual(account.Element.Id.GuidId, read.BankAccountElementId.GuidId);
             StringAssert.Contains(Import(xml), "Przelew o takim identyfikatorze już istnieje");
+
+            // a new transfer: to be sent, and sent
+            Assert.AreEqual(BankDocumentsHierarchy.Dictionaries.Statuses.Elements.ToSend.Guid, read.InternalStateId.GuidId);
+            Assert.IsTrue(TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { read.Id })).Success);
+            Assert.IsTrue(FBankTransfer.GetBankTransfer(read.Id, out read).Success);
+            Assert.AreEqual(PrilaDex.DocumentsSystem.DocumentsHierarchy.Dictionaries.Statuses.Elements.Sent.Guid, read.InternalStateId.GuidId);
         }
 
         [TestMethod]
