@@ -165,9 +165,10 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             return SplitAndSeparateTextLines(GetValidChars(bankTransferDocument.AdditionalInfo), linesCount, 35, LineSeparator, LineSeparatorOnEnd);
         }
 
+        /// <summary>The plain transfer's title; null for a transfer that is not a plain one (US, ZUS: no title).</summary>
         public string GetValidTitle(BankTransferPlainDocument bankTransferPlainDocument)
         {
-            return GetValidTitle(bankTransferPlainDocument.Title);
+            return bankTransferPlainDocument == null ? null : GetValidTitle(bankTransferPlainDocument.Title);
         }
 
         public string GetValidTitle(string title)
@@ -180,7 +181,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
         public string GetSplitPaymentString(BankTransferPlainDocument bankTransferPlainDocument)
         {
-            if (!bankTransferPlainDocument.VatTransfer)
+            if (bankTransferPlainDocument == null || !bankTransferPlainDocument.VatTransfer)
                 return string.Empty;
 
             return GetSplitPaymentCanonicalString(bankTransferPlainDocument.VatTransferAmount,

@@ -69,7 +69,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
                     Match match = Regex.Match(statementString.Replace("\r\n", "  ").Replace("\r", " ")
                                                              .Replace("\n", " "),
-                                               string.Format(@"(?<Node><{0}[ >].*</{0}>)", nodeName.ToUpper()), RegexOptions.Multiline | RegexOptions.IgnoreCase);
+                                               string.Format(@"(?<Node><{0}[ >].*?</{0}>)", nodeName.ToUpper()), RegexOptions.Multiline | RegexOptions.IgnoreCase);
 
                     statementString = match.Groups["Node"].Value;
 

@@ -10,6 +10,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
         private StreamReader reader;
         private readonly StringBuilder buffer = new StringBuilder();
         private bool endOfStream;
+        private bool lookedToEnd;
 
         public BufferedTextReader(Stream stream, Encoding encoding)
         {
@@ -22,11 +23,18 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
         public bool RemoveNewLineAtBufferBegin { get; set; }
 
         /// <summary>
-        /// False once the end of the stream has been reached; the characters already looked at may still be read.
+        /// True while unread text remains, unless the last look ahead (Peek) already reached its end, so that looking
+        /// further brings nothing new; a read, or a look ahead that got all it asked for, makes the rest count again.
         /// </summary>
         public bool CanRead
         {
-            get { return !endOfStream; }
+            get
+            {
+                if (lookedToEnd)
+                    return false;
+                FillBuffer(1);
+                return buffer.Length > 0;
+            }
         }
 
         /// <summary>
@@ -38,6 +46,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 return string.Empty;
 
             FillBuffer(count);
+            lookedToEnd = buffer.Length < count;
             return buffer.ToString(0, Math.Min(count, buffer.Length));
         }
 
@@ -53,6 +62,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             int length = Math.Min(count, buffer.Length);
             string result = buffer.ToString(0, length);
             buffer.Remove(0, length);
+            lookedToEnd = false;
             FillBuffer(0);
             return result;
         }

@@ -55,5 +55,26 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.Tests
             Assert.AreEqual(-1000.50m, operations[1].Amount);
             Assert.AreEqual(new DateTime(2019, 12, 31), operations[1].AccountingDate);
         }
+
+        [TestMethod]
+        public void VwBank_EachField86_ReadOnItsOwn()
+        {
+            const string text =
+                "{1:F01VWBANK}\n:20:REF1\n:25:/PL61109010140000071219812874\n:28C:00001/001\n:60F:C200101PLN1000,00\n" +
+                ":61:2001020102C123,00NTRFNONREF//BANKREF1\n:86:27114020040000300201355387\nJAN KOWALSKI\n/VAT/23,00/IDC/1234563218/INV/FV 1/TXT/Faktura 1\n" +
+                ":61:2001020102C110,00NTRFNONREF//BANKREF2\n:86:27114020040000300201355387\nJAN KOWALSKI\n/VAT/10,00/IDC/5260001246/INV/FV 2/TXT/Faktura 2\n" +
+                ":61:2001020102C5,00NTRFNONREF//BANKREF3\n:86:27114020040000300201355387\n" +
+                ":62F:C200102PLN1238,00\n-\n";
+            ICollection<BankStatementDocument> statements;
+            ICollection<BankIntraDayDocument> intraDays;
+            var result = new VWBank.Import_MT940_VWBank().ImportDocumentsFromBankFile(out statements, out intraDays, new MemoryStream(Encoding.GetEncoding("iso-8859-2").GetBytes(text)));
+
+            Assert.IsTrue(result.Success, string.Join("\n", result.GetErrors(true).Select(e => e.Message)));
+            var operations = statements.Single().BankOperations.ToList();
+            Assert.AreEqual("FV 2; Faktura 2; /IDC/5260001246/VAT/10.00", operations[1].Title);
+            Assert.AreEqual("5260001246", operations[1].VatTransferNIP);
+            Assert.AreEqual("FV 2", operations[1].VatTransferInvoiceNumber);
+            Assert.AreEqual("", operations[2].Title, "only the account line: no title of its own");
+        }
     }
 }

@@ -66,6 +66,30 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
         }
 
         [TestMethod]
+        public void BzWbk_ShortLastStatement_IsRead()
+        {
+            const string text =
+                ":20:940S240102\r\n" +
+                ":25:/PL61109010140000071219812874\r\n" +
+                ":28C:1/1\r\n" +
+                ":60F:C240102PLN1000,00\r\n" +
+                ":61:240102C150,00NTRFNONREF//BANKREF1 PRZELEW\r\n" +
+                ":86:020~20Faktura 1~31PL27114020040000300201355387~32JAN KOWALSKI\r\n" +
+                ":62F:C240102PLN1150,00\r\n" +
+                ":20:940S240103\r\n" +
+                ":25:/PL61109010140000071219812874\r\n" +
+                ":28C:2/1\r\n" +
+                ":60F:C240103PLN1150,00\r\n" +
+                ":62F:C240103PLN1150,00\r\n";
+
+            var import = Task.Run(() => PluginTestFiles.Import(new Import_MT940_942_BZ_WBK(), text, Encoding.UTF8));
+
+            Assert.IsTrue(import.Wait(TimeSpan.FromSeconds(10)), "The read does not end at the end of the file.");
+            Assert.AreEqual(2, import.Result.Count);
+            Assert.AreEqual("Faktura 1", import.Result.First().BankOperations.Single().Title);
+        }
+
+        [TestMethod]
         public void Millennium_ForeignContractorAccount_IsNotTheCountryCode()
         {
             const string text =

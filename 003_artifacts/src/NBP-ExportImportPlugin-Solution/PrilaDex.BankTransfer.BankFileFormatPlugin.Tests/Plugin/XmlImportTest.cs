@@ -46,5 +46,19 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             Assert.AreEqual(2, operations[1].DayOrder);
             Assert.AreEqual(-5.00m, operations[2].Amount); // RC: storno of a credit, debit side
         }
+
+        [TestMethod]
+        public void Getin_TwoStatementsInOneRead_EachReadAlone()
+        {
+            const string day =
+                "<WYCIAG data=\"2024-02-0{0}\" rachunek=\"PL61109010140000071219812874\" waluta=\"PLN\">" +
+                "<SALDO_OTWARCIA><STRONA>C</STRONA><KWOTA>{0},00</KWOTA></SALDO_OTWARCIA><SALDO_ZAMKNIECIA><STRONA>C</STRONA><KWOTA>{0},00</KWOTA></SALDO_ZAMKNIECIA></WYCIAG>\r\n";
+            string text = "<?xml version=\"1.0\" encoding=\"ISO-8859-2\"?>\r\n<WYCIAGI>\r\n" + string.Format(day, 1) + string.Format(day, 2) + "</WYCIAGI>\r\n";
+
+            var statements = PluginTestFiles.Import(new Import_XML_Getin(), text, Encoding.GetEncoding("iso-8859-2")).ToList();
+
+            Assert.AreEqual(2, statements.Count);
+            Assert.AreEqual(new DateTime(2024, 2, 2), statements[1].Footer.CloseBalance.Date);
+        }
     }
 }

@@ -15,6 +15,8 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.VWBank
 
         public override void Parse(Interfaces.IBufferedTextReader input, BankOperationDocument doc)
         {
+            Clear();
+
             var polenie = Parse(input).Split('\n');
             doc.ContractorAccount = OperationContractorAccount = ParseAccountNumber(polenie[0], 15, 31, "Numer rachunku kontrachenta");
             if (polenie.Length > 1)
