@@ -52,14 +52,14 @@ namespace Symfonia.Common.Defs
         /// <summary>Values that count as empty besides null (e.g. Guid.Empty, CIdentifier.Empty).</summary>
         public object[] EmptyValues { get; } = new object[0];
         /// <summary>Set when the caller's condition on the value does not hold (e.g. !String.IsNullOrEmpty(accountNo)).</summary>
-        public bool IsEmpty { get; }
+        public bool ConditionFailed { get; }
         public CParamValidator(string name, object value) { Name = name; Value = value; }
-        public CParamValidator(string name, object value, bool isValid) : this(name, value) { IsEmpty = !isValid; }
+        public CParamValidator(string name, object value, bool isValid) : this(name, value) { ConditionFailed = !isValid; }
         public CParamValidator(string name, object value, params object[] emptyValues) : this(name, value) { EmptyValues = emptyValues ?? new object[0]; }
         /// <summary>Null, one of EmptyValues, or an empty string, Guid or identifier that the caller's condition refused.</summary>
         public bool Empty => Value == null || EmptyValues.Any(e => e != null && Equals(Value, e))
-            || (IsEmpty && (Equals(Value, string.Empty) || Equals(Value, Guid.Empty) || (Value is IIdentifier id && CIdentifier.IsNullOrEmpty(id))));
-        public bool Invalid => Empty || IsEmpty;
+            || (ConditionFailed && (Equals(Value, string.Empty) || Equals(Value, Guid.Empty) || (Value is IIdentifier id && CIdentifier.IsNullOrEmpty(id))));
+        public bool Invalid => Empty || ConditionFailed;
     }
 
     public static class SCTParamsValidator
