@@ -732,7 +732,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
                 {
                     new TaxRecord
                     {
-                        Type = transferUs.PeriodType.PeriodValue.ToString(),
+                        Type = transferUs.PeriodType?.PeriodValue.ToString(),
                         FormsCode = transferUs.FormSymbol.ToUpper()
                     }
                 },
