@@ -1271,6 +1271,10 @@ namespace PrilaDex.BankTransfer.Service
                                                     new CParamValidator("transfer", transferDoc),
                                                     new CParamValidator("InternalStateId", transferDoc.InternalStateId, transferDoc.InternalStateId.GuidId.Equals(DocumentsHierarchy.Dictionaries.Statuses.Elements.Sent.Guid))));
 
+            if (!res.Success)
+            {
+                return res;
+            }
             res.Check(LinkOperationWithTransfer(operationDoc, transferDoc));
             return res;
         }
@@ -2225,7 +2229,7 @@ namespace PrilaDex.BankTransfer.Service
                         //Powiązanie operacji z przelewami
                         foreach (BankOperationDocumentTuple bankOperationDocumentTuple in intraCandidates)
                         {
-                            if (bankOperationDocumentTuple.BankTransferDocument != null)
+                            if (bankOperationDocumentTuple.BankTransferDocument != null && bankOperationDocumentTuple.ResultLinkTransfer == null)
                             {
                                 CResult resLink = new CResult("Łączenie operacji z przelewem.");
                                 BankOperationDocument operationDocument = bankOperationDocumentTuple.BankOperationDocument;

@@ -78,11 +78,13 @@ namespace PrilaDex.BankTransfer.Service.Tests
             var other = SentTransfer(46.00m, "Faktura 46");
             var matching = StatementTestData.Operation(-45.00m, "Faktura 45", RecipientNo, reference: transfer.ReferenceNumber);
             var otherAmount = StatementTestData.Operation(-46.50m, "Faktura 46", RecipientNo, reference: other.ReferenceNumber);
+            var sameReference = StatementTestData.Operation(-45.00m, "Faktura 45", RecipientNo, reference: transfer.ReferenceNumber);
 
-            var result = FBankStatement.SaveStatement(StatementTestData.Statement(AccountNo, "L/1", DateTime.Today, matching, otherAmount));
+            var result = FBankStatement.SaveStatement(StatementTestData.Statement(AccountNo, "L/1", DateTime.Today, matching, otherAmount, sameReference));
 
             Assert.IsTrue(result.Success, result.ToString());
             AssertLinked(matching, transfer);
+            Assert.AreEqual(Guid.Empty, Operation(sameReference.Id).TransferGuid, "a reference met twice links its first operation alone");
             Assert.AreEqual(Guid.Empty, Operation(otherAmount.Id).TransferGuid);
             Assert.AreEqual(DocumentsHierarchy.Dictionaries.Statuses.Elements.Sent.Guid, Transfer(other.Id).InternalStateId.GuidId);
         }
