@@ -2123,7 +2123,7 @@ namespace PrilaDex.BankTransfer.Service
           foreach (var kv in bankAccountsAndTmpTransfers)
           {
             IBankAccount bankAccount;
-            result.CheckAndVerify(FBankAccounts.GetBankAccountByAccountNo(kv.Key, out bankAccount));
+            result.Check(FBankAccounts.GetBankAccountByAccountNo(kv.Key, out bankAccount));
 
             //set unimportant time
             FBankFormatPlugin.RegisteredBankServiceFormatsGetDateTime = DateTime.MinValue;
@@ -2172,13 +2172,19 @@ namespace PrilaDex.BankTransfer.Service
               }
 
               SendTransfersParameters formatParameters;              
-              result.CheckAndVerify(bankAccount.BankSystem.TransferOutFormat.PrepareToSendBankTransfersToBank(bankAccount, tmpTransfers, out formatParameters));
+              result.Check(bankAccount.BankSystem.TransferOutFormat.PrepareToSendBankTransfersToBank(bankAccount, tmpTransfers, out formatParameters));
+              if (!result)
+              {
+                UnMarkTransferInSendings(tmpTransfers.Select(t => t.Id.GuidId).ToList());
+                continue;
+              }
 
               if (bankAccount.BankSystem.TransferOutFormat is Export_BankService)
               {                
                 if (string.IsNullOrEmpty(Authentication.GetValidToken()))
                 {
                   result.Add(new BankTransferException("Przelewy dla rachunku " + bankAccount.AccountNo + " nie zostaną wysłane. Brak Tokena."));
+                  UnMarkTransferInSendings(tmpTransfers.Select(t => t.Id.GuidId).ToList());
                 }
                 else
                 {

@@ -228,6 +228,33 @@ namespace PrilaDex.BankTransfer.Service.Tests
             }
         }
 
+        private sealed class NoSession : Symfonia.Authorization.Application.Interfaces.IAuthSessionManager
+        {
+            public System.Threading.Tasks.Task<string> GetTokenAsync(string serviceName, bool refreshIfExpired) => System.Threading.Tasks.Task.FromResult<string>(null);
+        }
+
+        [TestMethod]
+        public void SendThroughService_WithoutToken_RefusedAndLeftToSendAgain()
+        {
+            var folder = Account("48102010260000000000000913", "Serwis bez tokena", 1000, "UTF8");
+            var transfer = TransferTestData.Saved(TransferTestData.Plain("48102010260000000000000913", 5m));
+            var session = Authentication.AuthSessionManager;
+            bool background = false;
+            Authentication.AuthSessionManager = new NoSession();
+            try
+            {
+                StringAssert.Contains(TransferTestData.Errors(FBankTransfer.SendBankTransfers(new[] { transfer.Id }, ref background)), "nie zostaną wysłane. Brak Tokena.");
+            }
+            finally
+            {
+                Authentication.AuthSessionManager = session;
+            }
+
+            var result = TransferTestData.Tasks(() => FBankTransfer.SendBankTransfers(new[] { transfer.Id }, ref background));
+            Assert.IsTrue(result.Success, result.ToString());
+            Assert.AreEqual(1, Directory.GetFiles(folder).Length);
+        }
+
         /// <summary>A company account whose bank system sends transfers through the service's PKO pain format; its empty transfers folder.</summary>
         private static string Account(string accountNo, string systemName, int maxInFile, string encoding)
         {
