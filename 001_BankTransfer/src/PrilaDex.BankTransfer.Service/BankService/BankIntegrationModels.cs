@@ -213,11 +213,30 @@ namespace PrilaDex.BankTransfer.Service.BankService
     public sealed class RemittanceInformation
     {
         [JsonProperty("unstructured", Order = 1)]
-        [StringLength(140)]
+        [EachStringLength(140)]
         public IList<string> Unstructured { get; set; }
 
         [JsonProperty("structured", Order = 2)]
         public IReadOnlyList<StructuredRemittanceInformation> Structured { get; set; }
+
+        private sealed class EachStringLengthAttribute : StringLengthAttribute
+        {
+            public EachStringLengthAttribute(int maximumLength) : base(maximumLength) { }
+
+            public override bool IsValid(object value)
+            {
+                if (value is IEnumerable<string> items)
+                {
+                    foreach (var item in items)
+                    {
+                        if (!base.IsValid(item))
+                            return false;
+                    }
+                    return true;
+                }
+                return base.IsValid(value);
+            }
+        }
     }
 
     public sealed class StructuredRemittanceInformation
