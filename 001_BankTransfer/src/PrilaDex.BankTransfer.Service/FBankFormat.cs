@@ -254,7 +254,7 @@ namespace PrilaDex.BankTransfer.Service
                             var frame = new System.Windows.Threading.DispatcherFrame();
                             BankService.Authentication.GetValidTokenAsync().ContinueWith(t =>
                             {
-                                accessToken = t.Result;
+                                accessToken = t.Status == TaskStatus.RanToCompletion ? t.Result : null;
                                 frame.Continue = false;
                             }, System.Threading.Tasks.TaskScheduler.FromCurrentSynchronizationContext());
                             System.Windows.Threading.Dispatcher.PushFrame(frame);
