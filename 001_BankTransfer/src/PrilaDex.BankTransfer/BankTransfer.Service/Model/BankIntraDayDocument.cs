@@ -197,7 +197,7 @@ namespace PrilaDex.BankTransfer.Service
       xmlrSettings.ValidationType = ValidationType.Schema;
       using (XmlReader vreader = XmlReader.Create(reader, xmlrSettings))
       {
-        xmlDoc.Load(reader);
+        xmlDoc.Load(vreader);
       }
       foreach (XmlNode node in xmlDoc.ChildNodes)
       {
@@ -233,7 +233,7 @@ namespace PrilaDex.BankTransfer.Service
       statementElement.AppendChild(childNode);
 
       childNode = xmlDoc.CreateNode(XmlNodeType.Element, "GenerationDate", "");
-      childNode.InnerText = this.GenerationDate.ToUniversalTime().ToString();
+      childNode.InnerText = XmlConvert.ToString(this.GenerationDate, XmlDateTimeSerializationMode.Utc);
       statementElement.AppendChild(childNode);
 
       statementElement.AppendChild(GetOperationsNodesWithChilds(xmlDoc, "BankOperations"));
