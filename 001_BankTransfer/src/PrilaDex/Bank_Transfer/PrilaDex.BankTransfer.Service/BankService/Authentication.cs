@@ -35,7 +35,7 @@ namespace PrilaDex.BankTransfer.Service.BankService
           }
         }
 
-        Token = await AuthSessionManager.GetTokenAsync("BankService", true).ConfigureAwait(true);
+        Token = await AuthSessionManager.GetTokenAsync("BankService", true).ConfigureAwait(false);
         if( string.IsNullOrEmpty(Token) )
           FTrace.TraceError("Nie udało się uzyskać ważnego tokena.", $"{nameof(Authentication)}.{nameof(GetValidTokenAsync)}");
       }
