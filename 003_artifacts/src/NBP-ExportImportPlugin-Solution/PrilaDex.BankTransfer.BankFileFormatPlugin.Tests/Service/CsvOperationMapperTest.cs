@@ -64,7 +64,7 @@ namespace PrilaDex.BankTransfer.Service.Tests
             var e = Assert.ThrowsException<Exception>(() => Map(mapper, "02.03.2024", "", "WN", "-5,00", "Opłata", "", "", "073"));
             StringAssert.StartsWith(e.Message, "Ujemna kwota '-5,00' dla 'Strony operacji' Debet.");
             mapper.BankOperationDocumentSetter.IgnoreMinusInDebitCredit = true;
-            Assert.AreEqual(5m, Map(mapper, "02.03.2024", "", "WN", "-5,00", "Opłata", "", "", "073").Amount);
+            Assert.AreEqual(-5m, Map(mapper, "02.03.2024", "", "WN", "-5,00", "Opłata", "", "", "073").Amount);
 
             Assert.ThrowsException<FormatException>(() => Map(mapper, "2024-03-02", "", "WN", "5,00", "Opłata", "", "", "073"));
             Assert.ThrowsException<Exception>(() => Map(mapper, "02.03.2024", "", "WN", "5,00", "Opłata", "", "", "1000"));

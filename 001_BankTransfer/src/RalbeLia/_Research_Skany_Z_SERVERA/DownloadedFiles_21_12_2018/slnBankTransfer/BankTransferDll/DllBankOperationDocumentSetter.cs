@@ -54,7 +54,7 @@ namespace PrilaDex.BankTransfer.Service
               + "\nPole 'Strona operacji' mapujemy tylko jeśli kwoty są podane bez znaku. ");
           }
 
-          doc.Amount = -doc.Amount;
+          doc.Amount = -Math.Abs(doc.Amount);
         }
 
         if (doc.OperationSign == BankOperationType.C || doc.OperationSign == BankOperationType.RD)
@@ -64,6 +64,8 @@ namespace PrilaDex.BankTransfer.Service
             throw new Exception("Ujemna kwota '" + str + "' dla 'Strony operacji' Kredyt. "
               + "\nPole 'Strona operacji' mapujemy tylko jeśli kwoty są podane bez znaku. ");
           }
+
+          doc.Amount = Math.Abs(doc.Amount);
         }
       }
     }
