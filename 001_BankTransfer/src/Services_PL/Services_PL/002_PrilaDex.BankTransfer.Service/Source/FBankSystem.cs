@@ -474,6 +474,7 @@ namespace PrilaDex.BankTransfer.Service
                             oResult.Add(_SaveBankSystem(newSystem));
 
                             createdSystems.Add(newSystem.Name);
+                            existingSystemsNames.Add(newSystem.Name);
                         }
                     }
                 }
@@ -505,7 +506,7 @@ namespace PrilaDex.BankTransfer.Service
             foreach (var system in systems)
             {
                 //Konwersja wybranych identyfikatorow
-                if (system.TransferOutFormatId.GuidId == new Guid("{D1366AC6-63EA-4FC9-A317-CEE10EEE5648}"))
+                if ((object)system.TransferOutFormatId != null && system.TransferOutFormatId.GuidId == new Guid("{D1366AC6-63EA-4FC9-A317-CEE10EEE5648}"))
                 {
                     system.TransferOutFormatId = new CIdentifier(new Guid("{1CF9E48F-11B3-4b4f-B6A2-B454CEDE883F}"));
                     oResult.Add(_SaveBankSystem(system));
