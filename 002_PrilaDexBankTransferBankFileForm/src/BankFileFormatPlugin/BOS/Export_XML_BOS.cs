@@ -161,7 +161,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
         public override IResult ExportBankTransferUsDocument(BankTransferUsDocument document)
         {
             var res = new CResult("Eksport przelewów US - BOŚ do pliku XML");
-            if (document.FormSymbol.ToUpper().Equals("POZOST."))
+            if (document.FormSymbol != null && document.FormSymbol.ToUpper().Equals("POZOST."))
                 document.PeriodType.PeriodValue = "0";
 
             if (!string.IsNullOrEmpty(document.ObligationIdentification))
