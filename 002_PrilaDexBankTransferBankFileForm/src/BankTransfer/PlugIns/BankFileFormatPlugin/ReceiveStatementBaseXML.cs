@@ -59,6 +59,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             nodeString = string.Empty;
             int iPeek = 300;
             int iIndex = 1;
+            int peekedLength = 0;
             string statementString = source.Peek(iPeek);
             if (Regex.Match(statementString.ToString().ToUpper(), string.Format("<{0}[ >]", nodeName).ToUpper()).Success)
             {
@@ -66,6 +67,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 {
                     iIndex++;
                     statementString = source.Peek(iPeek * iIndex);
+                    peekedLength = statementString.Length;
 
                     Match match = Regex.Match(statementString.Replace("\r\n", "  ").Replace("\r", " ")
                                                              .Replace("\n", " "),
@@ -84,7 +86,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                         break;
                     }
 
-                } while (source.CanRead);
+                } while (source.CanRead && peekedLength >= iPeek * iIndex);
             }
         }
 
