@@ -272,6 +272,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
                             stream.Close();
                             stream = null;
+                            filePath = string.Empty;
 
                             if (TransfersSent != null)
                             {
