@@ -156,9 +156,9 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BZ_WBK_2014_06
 
                 WriteDigits("3"); //Typ operacji biznesowej
                 TextWriter.Write(FieldSeparator);
-                WritePrincipalAccount(document);
+                result.Check(WritePrincipalAccount(document));
                 TextWriter.Write(FieldSeparator);
-                WriteRecipientAccount(document);
+                result.Check(WriteRecipientAccount(document));
                 TextWriter.Write(FieldSeparator);
                 WriteValidChars(document.Recipient.Name, validNarrowRangeRegex, 40);
                 TextWriter.Write(FieldSeparator);
