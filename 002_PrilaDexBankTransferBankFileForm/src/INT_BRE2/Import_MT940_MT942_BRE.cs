@@ -133,7 +133,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BRE
                 if (subcontent.Length < 1)
                     throw new FieldNotFoundException("Nieznany separator pól");
                 if (subcontent.Length < 2)
-                    SubFields.Add("00", subcontent[0]);
+                    SubFields["00"] = SubFields.ContainsKey("00") ? SubFields["00"] + SubFieldsSeparator + subcontent[0] : subcontent[0];
                 else
                     SubFields.Add(subcontent[0].Trim(), subcontent[1]);
             }
@@ -199,7 +199,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BRE
             namedGrops.Add("KONTRAHENT", @"(?<KONTRAHENT>KONTRAHENT:\s{0,2}\d+);(?<KONTRAHENT_NAZWA>[^;]*)");
             namedGrops.Add("TNR", @"TNR:\s{0,2}(?<TNR>\d{1,20}\.\d{0,10})");
             namedGrops.Add("OD", @"OD:\s*(?<OD>[^;]*)");
-            namedGrops.Add("ZA_OKRES_OD", @"(?<ZA_OKRES_OD>(ZA OKRES OD:)|(OKRES OD:)\s*\d{2}/\d{2}/\d{2}\s*DO:\s*\d{2}/\d{2}/\d{2})");
+            namedGrops.Add("ZA_OKRES_OD", @"(?<ZA_OKRES_OD>((ZA OKRES OD:)|(OKRES OD:))\s*\d{2}/\d{2}/\d{2}\s*DO:\s*\d{2}/\d{2}/\d{2})");
             namedGrops.Add("WALUTA", @"(?<WALUTA>waluta:\s*\w{2,3})");
             namedGrops.Add("KURS", @"(?<KURS>kurs:\s*\d+,\d+)");
             namedGrops.Add("KWOTA", @"(?<KWOTA>kwota:\s*\d+,\d+)");
