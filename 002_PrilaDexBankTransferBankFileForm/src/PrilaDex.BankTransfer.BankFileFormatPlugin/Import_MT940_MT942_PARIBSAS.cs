@@ -88,7 +88,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
                 int separatorIndex = readValue.LastIndexOf('^');
 
-                dataEnd = RemoveNewLineChars(readValue.Substring(separatorIndex + 2));
+                dataEnd = RemoveNewLineChars(readValue.Substring(Math.Min(separatorIndex + 2, readValue.Length)));
 
                 if (data.StartsWith("61:") && dataEnd.EndsWith(":"))//dopisz ':61'
                     readValue = readValue + this.TextReader.Read(3);
@@ -107,7 +107,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
                 int index62b = readValue.LastIndexOf('^');
 
-                dataEnd = RemoveNewLineChars(readValue.Substring(index62b + 2));
+                dataEnd = RemoveNewLineChars(readValue.Substring(Math.Min(index62b + 2, readValue.Length)));
 
                 if (data.StartsWith("62:") && dataEnd.EndsWith(":"))//dopisz ':62'
                     readValue = readValue + this.TextReader.Read(3);
