@@ -368,7 +368,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 			operationDocument = new BankOperationDocument();
 			operationDocument.AccountingDate = operationDocument.CurrencyDate = xmlOperation.CurrencyDate;
 			operationDocument.Amount = ParseAmount(xmlOperation.Sign, xmlOperation.Amount.ToString());
-			operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+			operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
 			operationDocument.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
 			operationDocument.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
             operationDocument.TransactionReference = xmlOperation.TransactionReference;
@@ -402,7 +402,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 				operation.AccountingDate = operation.CurrencyDate = xmlOperation.CurrencyDate;
 				operation.AccountingDate = xmlOperation.CurrencyDate;
 				operation.Amount = xmlOperation.Amount;
-				operation.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+				operation.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
 				operation.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
 				operation.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
 				operation.TransactionReference = xmlOperation.TransactionReference;

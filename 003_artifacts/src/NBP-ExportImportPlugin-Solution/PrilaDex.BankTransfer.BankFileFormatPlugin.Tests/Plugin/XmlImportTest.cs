@@ -48,6 +48,17 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
         }
 
         [TestMethod]
+        public void Bos_OperationWithoutContractorAccount_IsRead()
+        {
+            var text = GetinStatement.Replace("<RACHUNEK></RACHUNEK>", "");
+
+            var statement = PluginTestFiles.Import(new Import_XML_BOS(), text, Encoding.GetEncoding("iso-8859-2")).Single();
+
+            Assert.AreEqual(3, statement.BankOperations.Count());
+            Assert.AreEqual("", statement.BankOperations.Last().ContractorAccount);
+        }
+
+        [TestMethod]
         public void Getin_TwoStatementsInOneRead_EachReadAlone()
         {
             const string day =
