@@ -292,6 +292,10 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 return new DateTime(currencyDate.Year + 1, //year
                                    month,
                                    int.Parse(accountingDateField.Substring(2, 2))); //day
+            if (month > currencyDate.Month && currencyDate.Month == 1)
+                return new DateTime(currencyDate.Year - 1, //year
+                                   month,
+                                   int.Parse(accountingDateField.Substring(2, 2))); //day
             return new DateTime(currencyDate.Year, //year
                                 month,
                                 int.Parse(accountingDateField.Substring(2, 2))); //day

@@ -44,6 +44,10 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             Assert.AreEqual("PL27114020040000300201355387", operations[0].ContractorAccount);
             Assert.AreEqual(-50.50m, operations[1].Amount);
             Assert.AreEqual("Czynsz", operations[1].Title);
+
+            // booked on the last day of the year before its January value date
+            operations = PluginTestFiles.Import(new Import_MT940_MT942_BPH(), BphStatement.Replace(":61:2401020102", ":61:2401021231"), Encoding.GetEncoding(852)).Single().BankOperations.ToList();
+            Assert.AreEqual(new DateTime(2023, 12, 31), operations[0].AccountingDate);
         }
 
         [TestMethod]
