@@ -213,10 +213,10 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 WriteDigits(@"3"); // typ rekordu - przelew US
                 TextWriter.Write(FieldSeparator);
 
-                WritePrincipalAccount(document);
+                result.Check(WritePrincipalAccount(document));
                 TextWriter.Write(FieldSeparator);
 
-                WriteRecipientAccount(document);
+                result.Check(WriteRecipientAccount(document));
                 TextWriter.Write(FieldSeparator);
 
                 WriteValidChars(document.Recipient.Name, validNarrowRangeRegex, 40);
@@ -307,10 +307,10 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 WriteDigits(@"2"); // typ rekordu - przelew ZUS
                 TextWriter.Write(FieldSeparator);
 
-                WritePrincipalAccount(document);
+                result.Check(WritePrincipalAccount(document));
                 TextWriter.Write(FieldSeparator);
 
-                WriteRecipientAccount(document);
+                result.Check(WriteRecipientAccount(document));
                 TextWriter.Write(FieldSeparator);
 
                 TextWriter.Write(AmountStr(document.Amount));
