@@ -1374,7 +1374,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
               break;
             case ":86:":
               int gvc;
-              if (int.TryParse(value.Substring(0, 3), out gvc))
+              if ((value.Length >= 3) && int.TryParse(value.Substring(0, 3), out gvc))
               {
                 doc.OperationCodeGVC = OperationCodeGVC = gvc;
                 doc.OperationCodeName = OperationCodeName = value.Substring(3, value.Length - 3).Trim();
