@@ -304,6 +304,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.CreditAgricole
                     {
                         throw new ObjectValidationException("Nr decyzji/umowy/tytułu wykonawczego dla typu wpłaty S i M nie może być wypełniony.", "DecisionNumber");
                     }
+                    titleLines[3] = zusPayment.DecisionNumber;
                 }
             }
             else if (bankTransferDocument is BankTransferUsDocument)
