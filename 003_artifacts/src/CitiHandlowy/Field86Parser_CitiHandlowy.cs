@@ -204,6 +204,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta
                         int intCode;
                         if (!string.IsNullOrWhiteSpace(subField.Value)
                             && subField.Value != @"/PT/FT"
+                            && subField.Value.Length >= 3
                             && int.TryParse(subField.Value.Substring(0, 3), out intCode))
                         {
                             doc.OperationCodeGVC = intCode;
