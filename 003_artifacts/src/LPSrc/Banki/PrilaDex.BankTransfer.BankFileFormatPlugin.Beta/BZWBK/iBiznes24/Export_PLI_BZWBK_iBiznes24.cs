@@ -151,7 +151,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.BZWBK.iBiznes24
 			WriteNumericField(document.RealizationDate.ToString("yyyyMMdd"));
 			// Transfer Amount
 			// kwota przelewu bez znaków oddzielających, wyrównywana do prawej, uzupełniana z lewej zerami
-			WriteNumericField(((int)(document.Amount * 100)).ToString());
+			WriteNumericField(((long)Math.Round(document.Amount * 100, MidpointRounding.AwayFromZero)).ToString());
 			// Transfer Currency
 			WriteEmptyField();
 			// Data waluty - nie używane
