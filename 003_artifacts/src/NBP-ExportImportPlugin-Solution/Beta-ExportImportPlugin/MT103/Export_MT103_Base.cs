@@ -262,7 +262,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
         }
 
         public virtual string GetField_59A(BankTransferCurrencyDocument document)
-            => string.Format(":59A:/{1}{2}{0}", EndOfRecord, document.Recipient.Account, FieldSeparator);
+            => string.Format(":59A:/{1}{2}{3}{0}", EndOfRecord, document.Recipient.Account, FieldSeparator, document.Recipient.SwiftBicCode);
 
         public virtual string GetField_59F(BankTransferCurrencyDocument document)
             => throw new NotImplementedException("Eksport pola :59F: nie jest zaimplementowany");
