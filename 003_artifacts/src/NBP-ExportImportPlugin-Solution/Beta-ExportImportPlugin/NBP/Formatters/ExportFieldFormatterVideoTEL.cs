@@ -13,7 +13,7 @@ namespace BankTransfer.BankFileFormatPlugin.Beta.NBP.Formatters
 
         public string FormatNewLine() => Environment.NewLine;
 
-        public string FormatDate(DateTime date) => date.ToString("dd/MM/yyyy").Replace('-', '/');
+        public string FormatDate(DateTime date) => date.ToString("dd/MM/yyyy", System.Globalization.CultureInfo.InvariantCulture).Replace('-', '/');
 
         public string FormatAsText(string input) => $"\"{input}\"";
     }
