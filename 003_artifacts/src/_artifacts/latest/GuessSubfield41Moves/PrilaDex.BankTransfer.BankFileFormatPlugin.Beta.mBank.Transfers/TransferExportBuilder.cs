@@ -40,7 +40,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.mBank.Transfers
       record.Add(WriteStringField(string.Join("|", string.Join(" ", document.Principal.Name, document.Principal.Address).Split(35)))); // Dane zleceniodawcy
       record.Add(WriteStringField(string.Join("|", string.Join(" ", document.Recipient.Name, document.Recipient.Address).Split(35)))); // Dane odbiorcy
       record.Add(WriteNumericField(0));
-      record.Add(WriteNumericField(document.Recipient.Account.Substring(2, 8)));
+      record.Add(WriteNumericField(FBankingInfos.RemoveIBANCountryCode(document.Recipient.Account).SubstringSafe(2, 8)));
       record.Add(WriteDescription(document));
       record.Add(WriteStringField(""));
       record.Add(WriteStringField(""));
