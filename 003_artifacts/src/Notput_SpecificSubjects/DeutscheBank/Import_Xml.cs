@@ -161,7 +161,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
 
             operationDocument.AccountingDate = operationDocument.CurrencyDate = xmlOperation.CurrencyDate;
             operationDocument.Amount = ReceiveStatementsFileFormatBase.ParseAmount(xmlOperation.Sign, xmlOperation.Amount.ToString());
-            operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+            operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
             operationDocument.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
             operationDocument.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
             operationDocument.TransactionReference = xmlOperation.TransactionReference;
@@ -232,7 +232,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 operationDocument.AccountingDate = operationDocument.CurrencyDate = xmlOperation.CurrencyDate;
                 operationDocument.AccountingDate = xmlOperation.CurrencyDate;
                 operationDocument.Amount = xmlOperation.Amount;
-                operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+                operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
                 operationDocument.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
                 operationDocument.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
                 operationDocument.TransactionReference = xmlOperation.TransactionReference;

@@ -214,7 +214,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             var amountString = (Decimal.Parse(xmlOperation.Amount, NumberStyles.Any,
                      new NumberFormatInfo() { NumberDecimalSeparator = ",", NumberGroupSeparator = " " })).ToString();
             operationDocument.Amount = ParseAmount(xmlOperation.Sign, amountString);
-            operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+            operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
             operationDocument.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
             operationDocument.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
             operationDocument.TransactionReference = xmlOperation.TransactionReference;
@@ -246,7 +246,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
                 operationDocument.AccountingDate = xmlOperation.CurrencyDate;
                 operationDocument.Amount = Decimal.Parse(xmlOperation.Amount, NumberStyles.Any,
                     new NumberFormatInfo() { NumberDecimalSeparator = "," });
-                operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo(xmlOperation.ContractorAccount.Trim());
+                operationDocument.ContractorAccount = FBankingInfos.UndecorateAccountNo((xmlOperation.ContractorAccount ?? string.Empty).Trim());
                 operationDocument.ContractorName = xmlOperation.ContractorName1 + xmlOperation.ContractorName2;
                 operationDocument.ContractorAddress = xmlOperation.ContractorName3 + xmlOperation.ContractorName4;
                 operationDocument.TransactionReference = xmlOperation.TransactionReference;
