@@ -83,7 +83,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Millennium
 	            
 		    // get transaction type code
             int _typeGVC = -1;
-            if (bankOperation.OperationCodeGVC <= 0 && int.TryParse(_fieldValue.Substring(0, 3), out _typeGVC))
+            if (bankOperation.OperationCodeGVC <= 0 && _fieldValue.Length >= 3 && int.TryParse(_fieldValue.Substring(0, 3), out _typeGVC))
             {
               bankOperation.OperationCodeGVC = _typeGVC;
             }
