@@ -103,9 +103,9 @@ namespace PrilaDex.BankTransfer.Service
             VatTransferNIP = BankTransferXml.Get(d, vat + Resource.XPathVatTransferNIP);
             VatTransferPaymentID = BankTransferXml.Get(d, vat + Resource.XPathVatTransferPaymentId);
             value = BankTransferXml.Get(d, whiteList + Resource.XPathWhiteList);
-            WhiteList = string.IsNullOrEmpty(value) ? (bool?)null : XmlConvert.ToBoolean(value);
+            WhiteList = string.IsNullOrEmpty(value) ? null : XmlConvert.ToBoolean(value);
             value = BankTransferXml.Get(d, whiteList + Resource.XPathWhiteListDate);
-            WhiteListDate = string.IsNullOrEmpty(value) ? (DateTime?)null : XmlConvert.ToDateTime(value, "yyyy-MM-dd");
+            WhiteListDate = string.IsNullOrEmpty(value) ? null : XmlConvert.ToDateTime(value, "yyyy-MM-dd");
         }
     }
 }

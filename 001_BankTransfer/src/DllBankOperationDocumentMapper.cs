@@ -89,7 +89,7 @@ namespace PrilaDex.BankTransfer.Service
 
       TargetFields.Add("O.Description", true, "Opis operacji", 11,
         "Słowny opis danego typu operacji. Np.: 'PRZELEW PRZYCHODZĄCY', 'OPŁATY ZA PROWADZENIE KARTY', 'WYPŁ. ODSETEK'",
-        (t, o, s) => ((Document)o).Description = s);
+        (t, o, s) => o.Description = s);
 
       TargetFields.Add("O.AdditionalInfo", true, "Informacje dodatkowe", 13,
         "Informacje dodatkowe",

@@ -618,13 +618,13 @@ namespace PrilaDex.BankTransfer.Service
             {
               BankTransferDocument tmp = new BankTransferDocument(args.ChangedBankTransfer);             
               tmp.InternalStateId = args.OriginalBankTransfer.InternalStateId;              
-              while ((tmp as PrilaDex.Documents.Document).LinkedDocuments.Count > 0)
+              while (tmp.LinkedDocuments.Count > 0)
               {
-                (tmp as PrilaDex.Documents.Document).RemoveLinkedDocument((tmp as PrilaDex.Documents.Document).LinkedDocuments[0]);
+                tmp.RemoveLinkedDocument(tmp.LinkedDocuments[0]);
               }
-              while ((tmp as PrilaDex.Documents.Document).Attachments.Count > 0)
+              while (tmp.Attachments.Count > 0)
               {
-                (tmp as PrilaDex.Documents.Document).RemoveAttachment((tmp as PrilaDex.Documents.Document).Attachments[0]);
+                tmp.RemoveAttachment(tmp.Attachments[0]);
               }
 
               BankTransferDocument tmp2 = new BankTransferDocument(args.OriginalBankTransfer);
@@ -635,13 +635,13 @@ namespace PrilaDex.BankTransfer.Service
                 tmp2.AccountingDate = tmp.AccountingDate;
               }
 
-              while ((tmp2 as PrilaDex.Documents.Document).LinkedDocuments.Count > 0)
+              while (tmp2.LinkedDocuments.Count > 0)
               {
-                (tmp2 as PrilaDex.Documents.Document).RemoveLinkedDocument((tmp2 as PrilaDex.Documents.Document).LinkedDocuments[0]);
+                tmp2.RemoveLinkedDocument(tmp2.LinkedDocuments[0]);
               }
-              while ((tmp2 as PrilaDex.Documents.Document).Attachments.Count > 0)
+              while (tmp2.Attachments.Count > 0)
               {
-                (tmp2 as PrilaDex.Documents.Document).RemoveAttachment((tmp2 as PrilaDex.Documents.Document).Attachments[0]);
+                tmp2.RemoveAttachment(tmp2.Attachments[0]);
               }
 
               if (!tmp2.Equals(tmp))

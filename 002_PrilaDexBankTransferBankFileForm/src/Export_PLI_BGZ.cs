@@ -97,7 +97,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
 
                 if (obligationIdentification.Length > this.MaxObligationIdentificationLength)
                 {
-                    obligationIdentification = obligationIdentification.Substring(0, (int)this.MaxObligationIdentificationLength);
+                    obligationIdentification = obligationIdentification.Substring(0, this.MaxObligationIdentificationLength);
                 }
 
                 if (obligationIdentification.Length > 20)

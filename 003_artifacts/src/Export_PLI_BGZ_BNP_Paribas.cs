@@ -42,7 +42,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta
             string zusTitle = bankTransferZusDocument.PaymentType.ToString();
             zusTitle += bankTransferZusDocument.Period;
             zusTitle += bankTransferZusDocument.DeclarationNumber;
-            zusTitle = zusTitle + "/" + ((BankTransferDocument)bankTransferZusDocument).Principal.Name;                
+            zusTitle = zusTitle + "/" + bankTransferZusDocument.Principal.Name;                
             if (!string.IsNullOrEmpty(zusTitle) && (zusTitle.Length > 35))
             {
                 zusInfo.Append(zusTitle.Substring(0, 35));

@@ -520,7 +520,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta
 
                 // Referencja
                 cti.PmtId = new PaymentIdentification1();
-                cti.PmtId.InstrId = ((PrilaDex.Documents.Document)doc).Id.GuidId.ToString().Replace("-", string.Empty);
+                cti.PmtId.InstrId = doc.Id.GuidId.ToString().Replace("-", string.Empty);
                 cti.PmtId.EndToEndId = doc.ReferenceNumber;
 
                 // Rodzaj płatności

@@ -19,7 +19,7 @@ namespace Symfonia.Common.Defs
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            dispatcher.BeginInvoke(DispatcherPriority.Normal, (Action)(() => d(state)));
+            dispatcher.BeginInvoke(DispatcherPriority.Normal, () => d(state));
         }
 
         public override SynchronizationContext CreateCopy() => this;

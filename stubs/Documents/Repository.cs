@@ -352,7 +352,7 @@ namespace PrilaDex.Documents.Services
                     value = CCondition.Compare(Plain(doc.GetClassifiableDocumentAttributeValue(f.Column.DimensionGuid, f.Column.ClasificationGuid)), f.Operation, Plain(f.Value));
                 }
                 else if (cond is DocumentsCondition dc)
-                    value = CCondition.Compare(dc.Column == DocumentDataColumn.Number ? (object)doc.Number : doc.IssueDate, dc.Operation, dc.Value);
+                    value = CCondition.Compare(dc.Column == DocumentDataColumn.Number ? doc.Number : doc.IssueDate, dc.Operation, dc.Value);
                 else if (cond is DocumentIdsCondition ic)
                     value = ic.Ids.Any(i => (i.GuidId != Guid.Empty && i.GuidId == doc.Id.GuidId) || (i.GuidId == Guid.Empty && i.IntId == doc.Id.IntId));
                 else if (cond is CCondition c && c.Conditions != null)
@@ -370,7 +370,7 @@ namespace PrilaDex.Documents.Services
         /// <summary>Identifiers compare by Guid (or int id); collections element by element.</summary>
         private static object Plain(object value)
         {
-            if (value is IIdentifier id) return id.GuidId != Guid.Empty ? (object)id.GuidId : id.IntId;
+            if (value is IIdentifier id) return id.GuidId != Guid.Empty ? id.GuidId : id.IntId;
             if (value is System.Collections.IEnumerable e && !(value is string)) return e.Cast<object>().Select(Plain).ToList();
             return value;
         }

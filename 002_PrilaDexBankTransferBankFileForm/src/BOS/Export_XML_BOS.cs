@@ -236,7 +236,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
                 var tytul = bankTransferUsDocument.ObligationIdentification;
 
                 if (tytul.Length > MaxObligationIdentificationLength)
-                    tytul = tytul.Substring(0, (int)MaxObligationIdentificationLength);
+                    tytul = tytul.Substring(0, MaxObligationIdentificationLength);
 
                 if (tytul.Length > 30)
                 {

@@ -300,7 +300,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Getin
                 string formObligationIdentification = bankTransferUsDocument.ObligationIdentification;
                 if (formObligationIdentification.Length > this.MaxObligationIdentificationLength)
                 {
-                    formObligationIdentification = formObligationIdentification.Substring(0, (int)this.MaxObligationIdentificationLength);
+                    formObligationIdentification = formObligationIdentification.Substring(0, this.MaxObligationIdentificationLength);
                 }
                 if (formObligationIdentification.Length > 30)
                 {

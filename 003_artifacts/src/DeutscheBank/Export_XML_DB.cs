@@ -446,7 +446,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 string obligationIdentification = bankTransferUsDocument.ObligationIdentification;
                 if (obligationIdentification.Length > this.MaxObligationIdentificationLength)
                 {
-                    obligationIdentification = obligationIdentification.Substring(0, (int)this.MaxObligationIdentificationLength);
+                    obligationIdentification = obligationIdentification.Substring(0, this.MaxObligationIdentificationLength);
                 }
 
                 if (obligationIdentification.Length > 30)

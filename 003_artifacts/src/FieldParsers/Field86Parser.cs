@@ -1282,7 +1282,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
       doc.ContractorName = OperationContractorName = SmartRemoveMultiLineSeparator(ExtensionMethods.RemoveInvalidXmlChars(OperationContractorName), MultiLineSeparatorReplacement).Trim();
 
       doc.ContractorAddress = OperationContractorAddress = SmartRemoveMultiLineSeparator(ExtensionMethods.RemoveInvalidXmlChars(OperationContractorAddress), MultiLineSeparatorReplacement).Trim();
-      ((PrilaDex.Documents.Document)doc).Description = OperationDescription = SmartRemoveMultiLineSeparator(ExtensionMethods.RemoveInvalidXmlChars(OperationDescription), MultiLineSeparatorReplacement).Trim();
+      doc.Description = OperationDescription = SmartRemoveMultiLineSeparator(ExtensionMethods.RemoveInvalidXmlChars(OperationDescription), MultiLineSeparatorReplacement).Trim();
 
       var clearOperationTitle = OperationTitle.Replace("\n", string.Empty);
       if (ReceiveStatementsFileFormatBase.IsSplitPayment(clearOperationTitle))
@@ -1508,7 +1508,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.FieldParsers
       }
 
       doc.Title = OperationTitle = ExtensionMethods.RemoveInvalidXmlChars(OperationTitle);
-      ((PrilaDex.Documents.Document)doc).Description = OperationDescription = ExtensionMethods.RemoveInvalidXmlChars(OperationDescription);
+      doc.Description = OperationDescription = ExtensionMethods.RemoveInvalidXmlChars(OperationDescription);
       doc.ContractorName = OperationContractorName = ExtensionMethods.RemoveInvalidXmlChars(OperationContractorName);
       doc.ContractorAddress = OperationContractorAddress = ExtensionMethods.RemoveInvalidXmlChars(OperationContractorAddress);
       doc.ContractorAccount = OperationContractorAccount;
