@@ -19,23 +19,28 @@ namespace PrilaDex.BankTransfer.Service
         private static Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
         {
             AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
-
-            var name = new AssemblyName(args.Name);
-            if (name.Name.EndsWith(".resources", StringComparison.Ordinal))
+            try
             {
-                return null;
-            }
-            var loadedAssembly = AppDomain.CurrentDomain
-                .GetAssemblies()
-                .FirstOrDefault(i => string.Equals(i.GetName().Name, name.Name));
+                var name = new AssemblyName(args.Name);
+                if (name.Name.EndsWith(".resources", StringComparison.Ordinal))
+                {
+                    return null;
+                }
+                var loadedAssembly = AppDomain.CurrentDomain
+                    .GetAssemblies()
+                    .FirstOrDefault(i => string.Equals(i.GetName().Name, name.Name));
 
-            if (loadedAssembly == null)
+                if (loadedAssembly == null)
+                {
+                    loadedAssembly = Assembly.Load(name.Name);
+                }
+
+                return loadedAssembly;
+            }
+            finally
             {
-                loadedAssembly = Assembly.Load(name.Name);
+                AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
             }
-
-            AppDomain.CurrentDomain.AssemblyResolve += CurrentDomain_AssemblyResolve;
-            return loadedAssembly;
         }
     }
 }

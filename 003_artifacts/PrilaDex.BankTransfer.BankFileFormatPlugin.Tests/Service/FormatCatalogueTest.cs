@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
 using Microsoft.VisualStudio.TestTools.UnitTesting;
 using Symfonia.Common.Defs;
 
@@ -11,6 +14,17 @@ namespace PrilaDex.BankTransfer.Service.Tests
     {
         private static readonly Guid AliorPli = new Guid("{0AC26C50-B5B7-4ED7-A99A-E8DF59E61427}");
         private static readonly Guid AliorMt940 = new Guid("{C61500E3-902C-4406-B17C-FDD7E105C626}");
+
+        [TestMethod]
+        public void IgnoreAssemblyVersionScope_AfterASatelliteRequest_StillResolvesAnyVersion()
+        {
+            var loaded = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("ScopeResolved"), AssemblyBuilderAccess.Run);
+            using (new IgnoreAssemblyVersionScope())
+            {
+                Assert.ThrowsException<FileNotFoundException>(() => Assembly.Load("ScopeResolved.resources, Culture=pl"));
+                Assert.AreSame(loaded, Assembly.Load("ScopeResolved, Version=2.0.0.0"));
+            }
+        }
 
         [TestMethod]
         public void GetBankFormats_FromBothPluginAssemblies_OneById()
