@@ -223,6 +223,14 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin
             return value;
         }
 
+        /// <summary>
+        /// Fills an XML record's format with the values, each escaped as XML text.
+        /// </summary>
+        public static string FormatXml(string format, params string[] values)
+        {
+            return string.Format(format, values.Select(value => (value ?? string.Empty).Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;")).ToArray());
+        }
+
         #endregion Field values
 
         #region Text lines

@@ -81,9 +81,9 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
                 var title = PrepareTitle(document, 4, 35, true).Split(new[] { LineSeparator[0] });
                 var additionalInfo = AdditionalInfo(document, 35, 4);
 
-                var transfer = string.Format(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
+                var transfer = FormatXml(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
                               recipientNameAddress[0], recipientNameAddress[1], recipientNameAddress[2], recipientNameAddress[3],
-                              amount, title[0], title[1], title[2], title[3],document.ReferenceNumber, string.Empty, string.Empty, string.Empty, string.Empty).Replace("&","");
+                              amount, title[0], title[1], title[2], title[3],document.ReferenceNumber, string.Empty, string.Empty, string.Empty, string.Empty);
 
                 TextWriter.Write(transfer);
                 TextWriter.Flush();
@@ -144,9 +144,9 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
                 var title = WriteZusInfoXML(document);
                 var additionalInfo = AdditionalInfo(document, 35, 4);
                 
-                var transfer = string.Format(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
+                var transfer = FormatXml(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
                                recipientNameAddress[0], recipientNameAddress[1], recipientNameAddress[2], recipientNameAddress[3],
-                               amount, title[0], title[1], title[2], title[3], document.ReferenceNumber, additionalInfo[0], additionalInfo[1], additionalInfo[2], additionalInfo[3]).Replace("&", "");
+                               amount, title[0], title[1], title[2], title[3], document.ReferenceNumber, additionalInfo[0], additionalInfo[1], additionalInfo[2], additionalInfo[3]);
 
                 TextWriter.Write(transfer);
                 TextWriter.Flush();
@@ -185,9 +185,9 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.BOS
                 var title = WriteUsInfoXML(document);
                 var additionalInfo = AdditionalInfo(document, 35, 4);
 
-                var transfer = string.Format(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
+                var transfer = FormatXml(xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"), principalBankAccount, recipientBankAccount,
                                recipientNameAddress[0], recipientNameAddress[1], recipientNameAddress[2], recipientNameAddress[3],
-                               amount, title[0], title[1], title[2], title[3], document.ReferenceNumber, additionalInfo[0], additionalInfo[1], additionalInfo[2], additionalInfo[3]).Replace("&", "");
+                               amount, title[0], title[1], title[2], title[3], document.ReferenceNumber, additionalInfo[0], additionalInfo[1], additionalInfo[2], additionalInfo[3]);
 
                 TextWriter.Write(transfer);
                 TextWriter.Flush();

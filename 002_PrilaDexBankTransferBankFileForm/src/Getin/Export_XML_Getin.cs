@@ -92,16 +92,16 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Getin
                     throw new ObjectValidationException("Zły format numeru referencyjnego", "ReferenceNumber");
                 }
 
-                String[] subjectNameAddress = (GetSubjectNameAddress(document.Recipient)).Replace("&", string.Empty).Split(new char[] { LineSeparator[0] });
+                String[] subjectNameAddress = (GetSubjectNameAddress(document.Recipient)).Split(new char[] { LineSeparator[0] });
                 String title = PrepareTitle(document, 4, 35, true).Replace(LineSeparator, string.Empty);
                 string[] additionalInfo = AdditionalInfo(document, 35, 4);
-                string transferXml = string.Format(xmlTransfer,
+                string transferXml = FormatXml(xmlTransfer,
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Principal.Account),
                                              WritePrincipalNRBNumberXML(document.Recipient),
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Recipient.Account),
                                              (subjectNameAddress[0] + " " + subjectNameAddress[1] + " " + subjectNameAddress[2] + " " + subjectNameAddress[3]).Trim(),
                                              amount, //4
-                                             System.Text.RegularExpressions.Regex.Replace(title, "[&<>]", "")
+                                             title
                                              );
                 TextWriter.Write(transferXml);
                 TextWriter.Flush();
@@ -164,14 +164,14 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Getin
                     throw new ObjectValidationException("Zły format numeru referencyjnego", "ReferenceNumber");
                 }
 
-                String[] subjectNameAddress = (GetSubjectNameAddress(document.Principal)).Replace("&", string.Empty).Split(new char[] { LineSeparator[0] });
-                string transferXml = string.Format(xmlTransferZUS,
+                String[] subjectNameAddress = (GetSubjectNameAddress(document.Principal)).Split(new char[] { LineSeparator[0] });
+                string transferXml = FormatXml(xmlTransferZUS,
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Principal.Account),
                                              WritePrincipalNRBNumberXML(document.Recipient),
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Recipient.Account),
                                              "ZUS",
                                              amount, //4
-                                             System.Text.RegularExpressions.Regex.Replace(WriteZusInfoXML(document), "[&<>]", ""),
+                                             WriteZusInfoXML(document),
                                              subjectNameAddress[0], //7
                                              subjectNameAddress[1],
                                              subjectNameAddress[2],
@@ -209,7 +209,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Getin
                     throw new ObjectValidationException("Zły format numeru referencyjnego", "ReferenceNumber");
                 }
 
-                String[] subjectNameAddress = (GetSubjectNameAddress(document.Principal)).Replace("&", string.Empty).Split(new char[] { LineSeparator[0] });
+                String[] subjectNameAddress = (GetSubjectNameAddress(document.Principal)).Split(new char[] { LineSeparator[0] });
                 string[] additionalInfo = AdditionalInfo(document, 35, 4);
 
                 String recipientName = document.Recipient.Name;
@@ -217,13 +217,13 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Getin
                 {
                     recipientName = recipientName.Substring(0,70);
                 }
-                string transferXml = string.Format(xmlTransferUS,
+                string transferXml = FormatXml(xmlTransferUS,
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Principal.Account),
                                              WritePrincipalNRBNumberXML(document.Recipient),
                                              Symfonia.Common.Subjects.BankingInfos.FBankingInfos.DecorateAccountNo(document.Recipient.Account),
                                              recipientName +" "+ document.Recipient.Address,
                                              amount, //4
-                                             System.Text.RegularExpressions.Regex.Replace(WriteUsInfoXML(document), "[&<>]", ""),
+                                             WriteUsInfoXML(document),
                                              subjectNameAddress[0], //7
                                              subjectNameAddress[1],
                                              subjectNameAddress[2],

@@ -48,14 +48,14 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
         public void Xml_Getin_WritesTransferElement()
         {
             var transfer = PluginTestFiles.Fill(new BankTransferPlainDocument(), 150.00m);
-            transfer.Title = "Faktura 1";
+            transfer.Title = "Faktura 1 & 2";
 
             string text = PluginTestFiles.Export(new Export_XML_Getin(), Encoding.GetEncoding("iso-8859-2"), transfer);
 
             StringAssert.StartsWith(text, "<?xml version='1.0' encoding='ISO-8859-2' ?>\r\n<przelewy>\r\n  <przelew>\r\n");
             StringAssert.Contains(text, "<bank>11402004</bank>");
             StringAssert.Contains(text, "<kwota>150.00</kwota>");
-            StringAssert.Contains(text, "<tresc>Faktura 1</tresc>");
+            StringAssert.Contains(text, "<tresc>Faktura 1 &amp; 2</tresc>");
             StringAssert.EndsWith(text, "</przelew>\r\n</przelewy>");
         }
 
@@ -69,6 +69,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             transfer.Period = "202401";
             transfer.DeclarationNumber = "01";
             transfer.AdditionalInfo = new string('A', 35) + new string('B', 35) + new string('C', 35) + "DDD";
+            transfer.Recipient.Name = "Jan Kowalski & Syn";
 
             string text = PluginTestFiles.Export(new Export_XML_BOS(), Encoding.GetEncoding("iso-8859-2"), transfer);
 
@@ -76,6 +77,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Tests
             StringAssert.Contains(text, "<NAZWA_NAD1>" + new string('A', 35) + "</NAZWA_NAD1>");
             StringAssert.Contains(text, "<NAZWA_NAD3>" + new string('C', 35) + "</NAZWA_NAD3>");
             StringAssert.Contains(text, "<NAZWA_NAD4>DDD</NAZWA_NAD4>");
+            StringAssert.Contains(text, "<NAZWA1>Jan Kowalski &amp; Syn</NAZWA1>");
         }
 
         [TestMethod]

@@ -146,7 +146,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 //{14} NAZWA_NAD2 -	Nazwa nadawcy 2
                 //{15} NAZWA_NAD3 -	Nazwa nadawcy 3
                 //{16} NAZWA_NAD4 -	Nazwa nadawcy 4
-                string state = string.Format(
+                string state = FormatXml(
                     xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"),
                     principalAccountNo,
                     recipientAccountNo,
@@ -164,7 +164,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                     string.Empty,
                     string.Empty,
                     string.Empty
-                    ).Replace("&", "");
+                    );
 
                 TextWriter.Write(state);
                 TextWriter.Flush();
@@ -225,7 +225,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 //{14} NAZWA_NAD2 -	Nazwa nadawcy 2
                 //{15} NAZWA_NAD3 -	Nazwa nadawcy 3
                 //{16} NAZWA_NAD4 -	Nazwa nadawcy 4
-                string state = string.Format(
+                string state = FormatXml(
                     xmlTransfer, document.RealizationDate.ToString("yyyyMMdd"),
                     principalAccountNo,
                     recipientAccountNo,
@@ -243,7 +243,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                     additionalInfo[1],
                     additionalInfo[2],
                     additionalInfo[3]
-                    ).Replace("&", "");
+                    );
 
 
                 TextWriter.Write(state);
@@ -303,7 +303,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                 //{14} NAZWA_NAD2 -	Nazwa nadawcy 2
                 //{15} NAZWA_NAD3 -	Nazwa nadawcy 3
                 //{16} NAZWA_NAD4 -	Nazwa nadawcy 4
-                string state = string.Format(
+                string state = FormatXml(
                     xmlTransfer,
                     document.RealizationDate.ToString("yyyyMMdd"),
                     principalAccountNo,
@@ -322,7 +322,7 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
                     additionalInfo[1],
                     additionalInfo[2],
                     additionalInfo[3]
-                    ).Replace("&", "");
+                    );
 
 
                 TextWriter.Write(state);
@@ -396,7 +396,8 @@ namespace PrilaDex.BankTransfer.BankFileFormatPlugin.Beta.DeutscheBank
 
             for (int index = 0; index < additionalInfoRowsCount; index++)
             {
-                result.Append(this.LineSeparator);
+                if (index > 0)
+                    result.Append(this.LineSeparator);
                 if (additionalInfo.Length > 0 && additionalInfo.Length >= 35)
                 {
                     result.Append(additionalInfo.Substring(0, 35));
